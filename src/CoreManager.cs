@@ -219,6 +219,8 @@ public class CoreManager : MonoBehaviour
         // Ads start right away and do not wait for Firebase to finish.
         AdsManager.Instance.InitAds();
 
+        FBHelper.Init();
+
         if (fbButton != null)
             fbButton.onClick.AddListener(() => {
                 loginFacebook();

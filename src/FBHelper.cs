@@ -3,7 +3,6 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
-using Facebook.MiniJSON;
 using Facebook.Unity;
 
 /// <summary>

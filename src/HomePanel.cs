@@ -1,4 +1,3 @@
-using DG.Tweening;
 using Newtonsoft.Json.Linq;
 using TMPro;
 using UnityEngine;

@@ -180,7 +180,6 @@ public class ResultView : MonoBehaviour
 	{
 		m_loginFB.SetActive(false);
 		m_FBLoggedIn.SetActive(true);
-		m_FBLoggedIn.SetActive(false);
 
 		Text    nameText    = m_FBLoggedIn.GetComponentInChildren<Text>();
 		RawImage imageText  = m_FBLoggedIn.GetComponentInChildren<RawImage>();

@@ -1,0 +1,8 @@
+public enum PanelTabs
+{
+    HOME,
+    SONG,
+    MODE,
+    OPTION,
+    MAX
+}

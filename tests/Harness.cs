@@ -1,0 +1,79 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+using System.Net;
+using System.Net.Sockets;
+using System.Text;
+using System.Threading;
+using Xunit;
+
+// The real start: the server stand-in on a free loopback port, and the built player as a child
+// process with its own data folder and http_proxy, fed commands on standard input.
+public sealed class ServerFixture : IDisposable
+{
+	public static readonly string Bin = AppContext.BaseDirectory;
+	public readonly int Port;
+	readonly Process m_server;
+
+	public ServerFixture()
+	{
+		TcpListener probe = new TcpListener(IPAddress.Loopback, 0);
+		probe.Start();
+		Port = ((IPEndPoint)probe.LocalEndpoint).Port;
+		probe.Stop();
+		m_server = Start("Server.dll", "--urls http://127.0.0.1:" + Port, null, new StringBuilder());
+		m_server.BeginOutputReadLine();
+		for (int i = 0; i < 300; i++)
+		{
+			try { using (new TcpClient("127.0.0.1", Port)) return; }
+			catch (SocketException) { Thread.Sleep(100); }
+		}
+		throw new Exception("server did not start");
+	}
+
+	public static Process Start(string dll, string args, Action<ProcessStartInfo> setup, StringBuilder log)
+	{
+		ProcessStartInfo info = new ProcessStartInfo("dotnet", Path.Combine(Bin, dll) + " " + args)
+		{
+			RedirectStandardInput = true, RedirectStandardOutput = true, RedirectStandardError = true, UseShellExecute = false,
+			WorkingDirectory = Bin,
+		};
+		setup?.Invoke(info);
+		Process p = Process.Start(info);
+		p.ErrorDataReceived += (s, e) => { lock (log) log.AppendLine(e.Data); };
+		p.BeginErrorReadLine();
+		return p;
+	}
+
+	public void Dispose() { try { m_server.Kill(true); } catch (InvalidOperationException) { } }
+}
+
+[CollectionDefinition("server")]
+public class ServerCollection : ICollectionFixture<ServerFixture> { }
+
+// One player run: a data folder of its own (kept across runs of the same session, like a phone).
+public sealed class GameSession
+{
+	public readonly string DataPath = Directory.CreateTempSubdirectory("game").FullName;
+	public readonly StringBuilder Log = new StringBuilder();
+	readonly int m_port;
+
+	public GameSession(ServerFixture server) { m_port = server.Port; }
+
+	// Runs the player over the commands and returns what it printed.
+	public string Run(params string[] commands)
+	{
+		Log.Clear();
+		Process p = ServerFixture.Start("Player.dll", "", info =>
+		{
+			info.Environment["http_proxy"] = "http://127.0.0.1:" + m_port;
+			info.Environment["GAME_DATA_PATH"] = DataPath;
+		}, Log);
+		p.StandardInput.Write(string.Join("\n", commands) + "\n");
+		p.StandardInput.Close();
+		string output = p.StandardOutput.ReadToEnd();
+		Assert.True(p.WaitForExit(120000), "player did not end");
+		p.WaitForExit();
+		return output;
+	}
+}
