@@ -11,7 +11,10 @@ using Xunit;
 // process with its own data folder and http_proxy, fed commands on standard input.
 public sealed class ServerFixture : IDisposable
 {
-	public static readonly string Bin = AppContext.BaseDirectory;
+	// The projects' outputs, built by the test project's references: stubs/NAME/bin/CONFIG/net10.0.
+	static readonly string Config = new DirectoryInfo(Path.TrimEndingDirectorySeparator(AppContext.BaseDirectory)).Parent.Name;
+	static readonly string Root = Path.GetFullPath(Path.Combine(AppContext.BaseDirectory, "../../../.."));
+	public static string Bin(string name) { return Path.Combine(Root, "stubs", name, "bin", Config, "net10.0"); }
 	public readonly int Port;
 	readonly Process m_server;
 
@@ -21,7 +24,7 @@ public sealed class ServerFixture : IDisposable
 		probe.Start();
 		Port = ((IPEndPoint)probe.LocalEndpoint).Port;
 		probe.Stop();
-		m_server = Start("Server.dll", "--urls http://127.0.0.1:" + Port, null, new StringBuilder());
+		m_server = Start("Server", "--urls http://127.0.0.1:" + Port, null, new StringBuilder());
 		m_server.BeginOutputReadLine();
 		for (int i = 0; i < 300; i++)
 		{
@@ -31,12 +34,12 @@ public sealed class ServerFixture : IDisposable
 		throw new Exception("server did not start");
 	}
 
-	public static Process Start(string dll, string args, Action<ProcessStartInfo> setup, StringBuilder log)
+	public static Process Start(string name, string args, Action<ProcessStartInfo> setup, StringBuilder log)
 	{
-		ProcessStartInfo info = new ProcessStartInfo("dotnet", Path.Combine(Bin, dll) + " " + args)
+		ProcessStartInfo info = new ProcessStartInfo("dotnet", Path.Combine(Bin(name), name + ".dll") + " " + args)
 		{
 			RedirectStandardInput = true, RedirectStandardOutput = true, RedirectStandardError = true, UseShellExecute = false,
-			WorkingDirectory = Bin,
+			WorkingDirectory = Bin(name),
 		};
 		setup?.Invoke(info);
 		Process p = Process.Start(info);
@@ -58,13 +61,15 @@ public sealed class GameSession
 	public readonly StringBuilder Log = new StringBuilder();
 	readonly int m_port;
 
-	public GameSession(ServerFixture server) { m_port = server.Port; }
+	public GameSession(ServerFixture server) : this(server.Port) { }
+
+	public GameSession(int port) { m_port = port; }
 
 	// Runs the player over the commands and returns what it printed.
 	public string Run(params string[] commands)
 	{
 		Log.Clear();
-		Process p = ServerFixture.Start("Player.dll", "", info =>
+		Process p = ServerFixture.Start("Player", "", info =>
 		{
 			info.Environment["http_proxy"] = "http://127.0.0.1:" + m_port;
 			info.Environment["GAME_DATA_PATH"] = DataPath;

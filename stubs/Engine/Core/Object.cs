@@ -130,6 +130,7 @@ namespace UnityEngine
 		public override string name { get { return m_gameObject.name; } set { m_gameObject.name = value; } }
 		public Component GetComponent(Type t) { return m_gameObject.GetComponent(t); }
 		public T GetComponent<T>() { return m_gameObject.GetComponent<T>(); }
+		public T[] GetComponents<T>() { return m_gameObject.GetComponents<T>(); }
 		public T GetComponentInChildren<T>(bool includeInactive = false) { return m_gameObject.GetComponentInChildren<T>(includeInactive); }
 		public T[] GetComponentsInChildren<T>(bool includeInactive = false) { return m_gameObject.GetComponentsInChildren<T>(includeInactive); }
 	}
@@ -137,7 +138,7 @@ namespace UnityEngine
 	public class Behaviour : Component
 	{
 		internal bool m_enabled = true;
-		internal bool awoken, started, enabledCalled;
+		internal bool awoken, started;
 		public bool enabled
 		{
 			get { return m_enabled; }

@@ -236,7 +236,7 @@ namespace UnityEngine
 				foreach (FieldInfo f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
 				{
 					if (t == typeof(Transform) && f.Name == "children" || f.Name == "m_parent") continue;
-					if (engine || f.IsPublic && !f.IsNotSerialized || f.IsDefined(typeof(SerializeField)))
+					if (engine || f.IsPublic && !f.Attributes.HasFlag(FieldAttributes.NotSerialized) || f.IsDefined(typeof(SerializeField)))
 						f.SetValue(to, Remap(f.GetValue(from), map));
 				}
 		}
