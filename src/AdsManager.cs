@@ -158,9 +158,7 @@ public class AdsManager : MonoBehaviour
         AD_INTERSTITIAL_INTERVAL = int.Parse((string)RemoteConfigManager.Instance.GetDataByKey("ads_inter_interval", "string"));
         AD_INTERSTITIAL_FREE = int.Parse((string)RemoteConfigManager.Instance.GetDataByKey("ads_inter_free", "string"));
         AD_SHOW_BANNER = bool.Parse((string)RemoteConfigManager.Instance.GetDataByKey("ads_show_banner", "string"));
-        // The value is unboxed straight to int, so this throws unless the stored object is a boxed
-        // int.
-        m_iAdsType = (AdsDisplayType)(int) RemoteConfigManager.Instance.GetDataByKey("ads_priority", "string");
+        m_iAdsType = (AdsDisplayType)int.Parse((string)RemoteConfigManager.Instance.GetDataByKey("ads_priority", "string"));
     }
 
     public void ShowBanner()

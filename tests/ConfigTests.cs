@@ -1,6 +1,7 @@
 using System.Linq;
 using Xunit;
 
+[Collection("engine")]
 public class ConfigTests
 {
 	[Fact]
@@ -15,6 +16,7 @@ public class ConfigTests
 		var groups = quests.GroupBy(q => q.Group).ToList();
 		Assert.Equal(new[] { "MONDAY", "TUESDAY", "WEDNESDAY", "THURSDAY", "FRIDAY", "SATURDAY", "SUNDAY" }, groups.Select(g => g.Key));
 		Assert.All(groups, g => Assert.InRange(g.Count(), 1, 5));
+		Assert.Equal(4, groups[2].Count());
 		Assert.DoesNotContain(quests, q => q.ParamKey == "HEADPHONE");
 	}
 }
