@@ -68,9 +68,9 @@ public class LevelUp : MonoBehaviour
     public void OnPlayNewSong()
     {
         Hide();
-        // This can be null when no song unlocks at this level.
-        LocalPlayerProfile.Instance.autoPlayJMusic = m_jNewMusic;
-        Main.Instance.LoadScene("MainMenu", null);
+        // This can be null when no song unlocks at this level. Set once the new menu is loaded, so
+        // the menu being left does not take it.
+        Main.Instance.LoadScene("MainMenu", () => { LocalPlayerProfile.Instance.autoPlayJMusic = m_jNewMusic; });
     }
 
     public void OnCollect()

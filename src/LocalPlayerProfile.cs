@@ -532,6 +532,12 @@ public class LocalPlayerProfile : MonoBehaviour {
 		m_bHasChanged = false;
 	}
 
+	// Writes what was marked changed, once a frame.
+	void Update()
+	{
+		SaveProfile(true);
+	}
+
 	public bool PayCoinToPlayMusic()
 	{
 		if (coin >= 1)

@@ -22,6 +22,7 @@ public class OnlinePlayerProfile
     }
 
     const string LOCAL_ID = "LocalId";
+    const string ONLINE_ID = "OnlineId";
 
     public class DataInfo
     {
@@ -43,7 +44,7 @@ public class OnlinePlayerProfile
             m_dataInfo.m_localId = Guid.NewGuid().ToString("N");
             PlayerPrefs.SetString(LOCAL_ID, m_dataInfo.m_localId);
         }
-        m_dataInfo.m_onlineId = string.Empty;
+        m_dataInfo.m_onlineId = PlayerPrefs.GetString(ONLINE_ID, string.Empty);
     }
 
     public void SigninAnonymous()
@@ -62,6 +63,7 @@ public class OnlinePlayerProfile
             if (JsonHelper.GetBool(jObject, "success", false))
             {
                 m_dataInfo.m_onlineId = JsonHelper.GetString(jObject["data"], "onlineId", string.Empty);
+                PlayerPrefs.SetString(ONLINE_ID, m_dataInfo.m_onlineId);
                 Debug.Log("Online id " + m_dataInfo.m_onlineId);
             }
         });

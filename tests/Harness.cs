@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
 using System.Net;
@@ -59,6 +60,8 @@ public sealed class GameSession
 {
 	public readonly string DataPath = Directory.CreateTempSubdirectory("game").FullName;
 	public readonly StringBuilder Log = new StringBuilder();
+	// Extra environment settings for the player (e.g. GAME_DEBUG_BUILD).
+	public readonly Dictionary<string, string> Env = new Dictionary<string, string>();
 	readonly int m_port;
 
 	public GameSession(ServerFixture server) : this(server.Port) { }
@@ -73,6 +76,7 @@ public sealed class GameSession
 		{
 			info.Environment["http_proxy"] = "http://127.0.0.1:" + m_port;
 			info.Environment["GAME_DATA_PATH"] = DataPath;
+			foreach (var e in Env) info.Environment[e.Key] = e.Value;
 		}, Log);
 		p.StandardInput.Write(string.Join("\n", commands) + "\n");
 		p.StandardInput.Close();

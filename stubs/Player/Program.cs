@@ -129,7 +129,7 @@ static class Program
 	}
 
 	// Without a path: each active view, text, partly filled image and button. With one: everything under it, with texts,
-	// fills and anchored positions.
+	// fills, pictures and anchored positions.
 	static void Show(string path)
 	{
 		Console.WriteLine("--- screen" + (path == null ? "" : " " + path));
@@ -142,7 +142,7 @@ static class Program
 			string fill = image != null && image.enabled && image.fillAmount < 1f ? " fill " + image.fillAmount.ToString("0.##", CultureInfo.InvariantCulture) : "";
 			if (path == null)
 			{
-				if (t.GetComponents<MonoBehaviour>().Any(b => b.GetType().Name == t.name && b.GetType().Assembly != typeof(Button).Assembly))
+				if (t.GetComponent<MonoBehaviour>() != null && Resources.Load("prefabs/" + t.name, typeof(GameObject)) != null)
 					Console.WriteLine(t.path + " [view]");
 				if (text != null) Console.WriteLine(t.path + ": " + text);
 				if (fill != "") Console.WriteLine(t.path + fill);
@@ -150,9 +150,12 @@ static class Program
 				continue;
 			}
 			if (!UnderPath(t, path)) continue;
+			Graphic graphic = t.GetComponent<Graphic>();
+			if (graphic != null && !graphic.enabled) continue; // not drawn (e.g. a star not earned)
 			string line = t.path + " @" + ((RectTransform)t).anchoredPosition;
 			if (text != null) line += ": " + text;
 			line += fill;
+			if (graphic is RawImage && ((RawImage)graphic).texture != null) line += " [picture]";
 			if (isButton) line += " [button" + (button.interactable ? "" : ", disabled") + "]";
 			Console.WriteLine(line);
 		}

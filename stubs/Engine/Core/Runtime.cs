@@ -43,13 +43,20 @@ namespace UnityEngine
 
 		public static void Frame()
 		{
-			Behaviour[] behaviours = Behaviours();
-			foreach (Behaviour b in behaviours)
-				if (b is MonoBehaviour && !b.started && b.awoken && b.isActiveAndEnabled && !b.destroyed)
-				{
-					b.started = true;
-					Message(b, "Start");
-				}
+			// Behaviours made by a Start get their own Start in the same pass, before any Update.
+			Behaviour[] behaviours;
+			for (bool again = true; again; )
+			{
+				again = false;
+				behaviours = Behaviours();
+				foreach (Behaviour b in behaviours)
+					if (b is MonoBehaviour && !b.started && b.awoken && b.isActiveAndEnabled && !b.destroyed)
+					{
+						b.started = again = true;
+						Message(b, "Start");
+					}
+			}
+			behaviours = Behaviours();
 			foreach (Behaviour b in behaviours)
 				if (b.started && b.isActiveAndEnabled && !b.destroyed) Message(b, "Update");
 			foreach (Coroutine c in coroutines.ToArray())
