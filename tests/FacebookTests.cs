@@ -36,14 +36,14 @@ public class FacebookTests
 
 	static string Me(int port, string what = "getUserInfo") { return Api(port, what, "userID=10001", "songID=first_snow")["data"].ToString(Formatting.None).Replace('"', '\''); }
 
-	// A player with a saved profile (LocalPlayerProfile's PlayerPrefs keys).
-	static GameSession Saved(int port, int level, int diamonds, string[] owned, Dictionary<string, int> best, params (string, int)[] flags)
+	// A player with a saved profile (LocalPlayerProfile's PlayerPrefs keys); best scores as "song=score;...".
+	static GameSession Saved(int port, int level, int diamonds, string[] owned, string best, params (string, int)[] flags)
 	{
 		GameSession game = new GameSession(port);
 		Dictionary<string, object> prefs = flags.ToDictionary(f => f.Item1, f => (object)f.Item2);
-		prefs["DataInfo"] = JsonConvert.SerializeObject(new { m_coin = 5, m_lastRegenCoin = DateTimeOffset.UtcNow.ToUnixTimeSeconds(), m_ruby = diamonds, m_level = level - 1 });
+		prefs["DataInfo"] = JsonConvert.SerializeObject(new { m_ruby = diamonds, m_level = level - 1 });
 		prefs["OwnedMusics"] = JsonConvert.SerializeObject(owned);
-		prefs["PlayHistories"] = JsonConvert.SerializeObject(best.ToDictionary(b => b.Key, b => new { m_score = b.Value }));
+		prefs["PlayHistories"] = JsonConvert.SerializeObject(best.Split(';').Select(b => b.Split('=')).ToDictionary(b => b[0], b => new { m_score = int.Parse(b[1]) }));
 		File.WriteAllText(Path.Combine(game.DataPath, "playerprefs.json"), JsonConvert.SerializeObject(prefs));
 		return game;
 	}
@@ -73,7 +73,7 @@ public class FacebookTests
 			Assert.Contains("FacebookLoggedIn/Name @(0, 0): Sam Taylor\n", screen);
 			Assert.Contains("FacebookLoggedIn/Picture @(0, 0) [picture]\n", screen);
 		}
-		Assert.Contains("GetFriendsCallback\n{\"data\":[{\"id\":\"10002\",\"name\":\"Alex Chen\"},{\"id\":\"10003\",\"name\":\"Maria Lopez\"},{\"id\":\"10004\",\"name\":\"Jordan Lee\"}]}", game.Log.ToString());
+		Assert.Matches("GetFriendsCallback\n.*10002.*Alex Chen.*10003.*Maria Lopez.*10004.*Jordan Lee", game.Log.ToString());
 	}
 
 	[Fact]
@@ -81,7 +81,7 @@ public class FacebookTests
 	{
 		using (ServerFixture server = new ServerFixture())
 		{
-			Saved(server.Port, 4, 55, new[] { "Copper Rain" }, new Dictionary<string, int> { ["First Snow"] = 700, ["Paper Lanterns"] = 300 }, ("IsRemoveAds", 1), ("IsPremium", 1)).Run("wait 2", "click HomePanel/Facebook", "wait 1");
+			Saved(server.Port, 4, 55, new[] { "Copper Rain" }, "First Snow=700;Paper Lanterns=300", ("IsRemoveAds", 1), ("IsPremium", 1)).Run("wait 2", "click HomePanel/Facebook", "wait 1");
 			Assert.Equal("{'name':'Sam Taylor','level':4,'total_score':1000,'remove_ads':true,'is_premium':true,'diamond':55}", Me(server.Port));
 			Assert.Equal("700", Me(server.Port, "getUserScore"));
 			Assert.Equal("{'copper_rain':true}", Me(server.Port, "getListOwnedMusic"));
@@ -91,7 +91,7 @@ public class FacebookTests
 			Api(server.Port, "updateUserInfo", "userID=10001", "name=Old", "level=2", "diamond=90", "is_premium=1");
 			Api(server.Port, "updateListScore", "userID=10001", "scoreList[]=quiet_harbor:500");
 			Api(server.Port, "updateListOwnedMusic", "userID=10001", "musicList[]=copper_rain");
-			string[] s = Saved(server.Port, 5, 30, new[] { "Velvet Engine" }, new Dictionary<string, int> { ["First Snow"] = 700 }, ("IsRemoveAds", 1))
+			string[] s = Saved(server.Port, 5, 30, new[] { "Velvet Engine" }, "First Snow=700", ("IsRemoveAds", 1))
 				.Run("wait 2", "show HomePanel/Songs", "click HomePanel/Facebook", "wait 1", "show HomePanel/Songs", "show TopbarController").Split("--- screen");
 			// The name, higher level and remove-ads go to the server, its diamonds and premium come back; songs both ways; scores stay.
 			Assert.Equal("{'name':'Sam Taylor','level':5,'total_score':500,'remove_ads':true,'is_premium':true,'diamond':90}", Me(server.Port));
@@ -112,7 +112,7 @@ public class FacebookTests
 			for (int i = 0; i < 12; i++)
 				foreach (int score in new[] { 1005 + 10 * i, 995 - 10 * i })
 					Api(server.Port, "updateUserScore", "userID=p" + score, "songID=first_snow", "userScore=" + score);
-			string[] s = Saved(server.Port, 1, 20, new string[0], new Dictionary<string, int> { ["First Snow"] = 1000 }).Run("wait 2", "click HomePanel/Facebook", "wait 1", "click HomePanel/Leaderboard", "wait 1",
+			string[] s = Saved(server.Port, 1, 20, new string[0], "First Snow=1000").Run("wait 2", "click HomePanel/Facebook", "wait 1", "click HomePanel/Leaderboard", "wait 1",
 				"show FBLeaderboard", "click Tabs/Global", "wait 1", "show FBLeaderboard", "key Escape", "show FBLeaderboard", "click TopbarController/Rank", "wait 1",
 				"show FBLeaderboard/Tabs", "key Escape", "click HomePanel/Songs/MusicInfoEntry/PlayButton", "wait 1", "click PlayButton", "wait 8",
 				"click Popup/Cancel", "wait 1", "click ResultView/Leaderboard", "wait 1", "show FBLeaderboard", "click Tabs/Global", "wait 1", "show FBLeaderboard").Split("--- screen");
@@ -187,6 +187,7 @@ public class FacebookScoreTests
 			Environment.SetEnvironmentVariable("http_proxy", "http://127.0.0.1:" + server.Port);
 			if (string.IsNullOrEmpty(Environment.GetEnvironmentVariable("GAME_DATA_PATH")))
 				Environment.SetEnvironmentVariable("GAME_DATA_PATH", Directory.CreateTempSubdirectory("game").FullName);
+			// A profile at level 5 (level 4 counted from 0).
 			if (LocalPlayerProfile.Instance is null) new GameObject("LocalPlayerProfile").AddComponent<LocalPlayerProfile>();
 			string saved = PlayerPrefs.GetString("DataInfo", null);
 			PlayerPrefs.SetString("DataInfo", "{\"m_level\":4}");

@@ -129,7 +129,7 @@ static class Program
 	}
 
 	// Without a path: each active view, text, partly filled image and button. With one: everything under it, with texts,
-	// fills, pictures and anchored positions.
+	// fills, pictures, text colours other than white and anchored positions.
 	static void Show(string path)
 	{
 		Console.WriteLine("--- screen" + (path == null ? "" : " " + path));
@@ -154,6 +154,7 @@ static class Program
 			if (graphic != null && !graphic.enabled) continue; // not drawn (e.g. a star not earned)
 			string line = t.path + " @" + ((RectTransform)t).anchoredPosition;
 			if (text != null) line += ": " + text;
+			if (text != null && (graphic.color.r, graphic.color.g, graphic.color.b) != (1f, 1f, 1f)) line += string.Format(CultureInfo.InvariantCulture, " [colour {0:0.##} {1:0.##} {2:0.##}]", graphic.color.r, graphic.color.g, graphic.color.b);
 			line += fill;
 			if (graphic is RawImage && ((RawImage)graphic).texture != null) line += " [picture]";
 			if (isButton) line += " [button" + (button.interactable ? "" : ", disabled") + "]";

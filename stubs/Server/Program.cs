@@ -111,6 +111,8 @@ IResult Api(string name, IFormCollection f)
 			return Results.Json(Board(Friends(f).Where(p => p.Scores.ContainsKey(song)), song));
 		case "findBattle":
 			if (pid == "") return Fail("playerId missing");
+			// One battle at a time: a player loading or playing one (joined in the last 10 minutes) and not finished can't look for another.
+			if (battles.Exists(x => now - x.LastPlayerJoinTime < 600000 && x.Players.Exists(p => p.Id == pid && p.DataReady && !p.Finished))) return Fail("You are already in a battle");
 			// Open: fewer than four players, nobody loading yet, and the lobby countdown since the last join not over.
 			b = battles.FindLast(x => x.Players.Count < 4 && !x.Players.Exists(p => p.DataReady)
 				&& now - x.LastPlayerJoinTime < (x.Players.Count switch { 1 => 30, 2 => 15, 3 => 10, _ => 5 }) * 1000);
