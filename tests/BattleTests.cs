@@ -86,11 +86,15 @@ public class BattleTests
 		return s;
 	}
 
-	// The first tile to come: its lane and how long until it reaches the line (960 px a second).
-	static (int Lane, string Wait) First(string lanes)
+	// A hit on the first tile to come (960 px a second above the line): how long to wait, and the touch (a long one held
+	// until just before the next tile).
+	static (string Wait, string Touch) Hit(string lanes)
 	{
-		Match m = Regex.Matches(lanes, @"Lane(\d)/TileEntry/Tile @\(0, ([\d.]+)\)").MinBy(m => float.Parse(m.Groups[2].Value, CultureInfo.InvariantCulture));
-		return (int.Parse(m.Groups[1].Value), (float.Parse(m.Groups[2].Value, CultureInfo.InvariantCulture) / 960 + 0.05f).ToString(CultureInfo.InvariantCulture));
+		Func<Match, float> y = m => float.Parse(m.Groups[2].Value, CultureInfo.InvariantCulture) / 960;
+		List<Match> tiles = Regex.Matches(lanes, @"Lane(\d)/TileEntry/Tile @\(0, ([\d.]+)\)\n(\S+LongNode @)?").OrderBy(y).ToList();
+		string lane = tiles[0].Groups[1].Value;
+		return ((y(tiles[0]) + 0.05f).ToString(CultureInfo.InvariantCulture),
+			tiles[0].Groups[3].Success ? $"hold {lane} {(y(tiles[1]) - y(tiles[0]) - 0.1f).ToString(CultureInfo.InvariantCulture)}" : "tap " + lane);
 	}
 
 	[Fact]
@@ -126,7 +130,7 @@ public class BattleTests
 			Assert.DoesNotContain("Init", s);
 			Assert.Equal("124", string.Concat(Regex.Matches(s, @"Player(\d)/Ready @").Select(m => m.Groups[1].Value)));
 			Status(m_others[2]);
-			Assert.Contains("GameplayView [view]", p.Step("wait 3.1", "show"));
+			Assert.Contains("GameplayView [view]", p.Step("wait 3.5", "show"));
 		}
 		// Back after leaving the battle unfinished: the server refuses, the lobby closes with its error.
 		string r = game.Run("wait 2", "click Tabs/Mode", "click Battle", "wait 1", "show");
@@ -145,8 +149,8 @@ public class BattleTests
 		foreach (string hidden in new[] { "PlayButton", "GameplayView/Pause", "ScoreBox" }) Assert.DoesNotContain(hidden, s);
 		Assert.Contains("GameplayView/Countdown: 2\n", p.Step("wait 1", "show"));
 
-		var tile = First(p.Step("wait 2", "show Lanes"));
-		p.Step("wait " + tile.Wait, "tap " + tile.Lane);
+		var hit = Hit(p.Step("wait 2", "show Lanes"));
+		p.Step("wait " + hit.Wait, hit.Touch);
 		JToken me = Status(m_others[0])["players"][3];
 		Assert.Equal(2, (int)me["score"]);
 		Assert.False((bool)me["finished"]);
@@ -172,9 +176,9 @@ public class BattleTests
 		ToBattle(p);
 		Score(m_others[0], 1);
 		Score(m_others[1], 1);
-		var tile = First(p.Step("wait 3", "show Lanes"));
+		var hit = Hit(p.Step("wait 3", "show Lanes"));
 		// A perfect hit (2); its answer carries the others' scores.
-		p.Step("wait " + tile.Wait, "tap " + tile.Lane);
+		p.Step("wait " + hit.Wait, hit.Touch);
 
 		const string Yellow = " [colour 1 0.92 0.02]";
 		Func<string, string> rows = s => string.Join(" | ", Enumerable.Range(1, 4).Select(i =>
