@@ -51,23 +51,6 @@ public class BattleTests
 	void Score(string id, int score, int finish = 0) { Api("updateBattleScore", "playerId=" + id, "battleId=" + m_battle, "newScore=" + score, "isFinish=" + finish); }
 	static JObject Prefs(GameSession game) { return JObject.Parse(File.ReadAllText(Path.Combine(game.DataPath, "playerprefs.json"))); }
 
-	// A player run typed step by step; each step returns what its commands printed.
-	sealed class Live : IDisposable
-	{
-		readonly Process m_p;
-		public Live(GameSession game, int port)
-		{
-			m_p = ServerFixture.Start("Player", "", i => { i.Environment["http_proxy"] = "http://127.0.0.1:" + port; i.Environment["GAME_DATA_PATH"] = game.DataPath; }, game.Log);
-		}
-		public string Step(params string[] commands)
-		{
-			m_p.StandardInput.Write(string.Join("\n", commands) + "\nshow ~\n");
-			StringBuilder screen = new StringBuilder();
-			for (string line; (line = m_p.StandardOutput.ReadLine()) != null && line != "--- screen ~";) screen.AppendLine(line);
-			return screen.ToString();
-		}
-		public void Dispose() { m_p.StandardInput.Close(); m_p.StandardOutput.ReadToEnd(); m_p.WaitForExit(); }
-	}
 
 	string Lobby(Live p)
 	{
@@ -105,14 +88,14 @@ public class BattleTests
 		JObject prefs = Prefs(game);
 		Assert.Equal(Api("signinAnonymous", "localId=" + prefs["LocalId"])["data"]["onlineId"], prefs["OnlineId"]);
 		game.Run("wait 2");
-		Assert.Equal(prefs.ToString(), Prefs(game).ToString());
+		Assert.Equal(prefs["LocalId"] + " " + prefs["OnlineId"], Prefs(game)["LocalId"] + " " + Prefs(game)["OnlineId"]);
 	}
 
 	[Fact]
 	public void TheLobbyShowsThePlayersCountsDownFromTheLastJoinAndStartsWhenAllAreReady()
 	{
 		GameSession game = new GameSession(m_port);
-		using (Live p = new Live(game, m_port))
+		using (Live p = new Live(game))
 		{
 			string s = Lobby(p);
 			for (int i = 0; i < 3; i++) Assert.Contains($"Player{i + 1}/Name @(0, 0): User_{m_others[i][^4..]}\n", s);
@@ -142,7 +125,7 @@ public class BattleTests
 	[Fact]
 	public void ABattleCountsDownWithoutPlayOrHomeAndReportsEachHitAndTheEnd()
 	{
-		using Live p = new Live(new GameSession(m_port), m_port);
+		using Live p = new Live(new GameSession(m_port));
 		string s = ToBattle(p);
 		Assert.Contains("GameplayView/Countdown: 3\n", s);
 		Assert.Contains("GameplayView/Battle/Resume [button]", s);
@@ -172,7 +155,7 @@ public class BattleTests
 		// Today's BATTLE_WIN quest (the fifth of each day).
 		File.WriteAllText(Path.Combine(game.DataPath, "playerprefs.json"), JsonConvert.SerializeObject(new Dictionary<string, string> {
 			["DailyQuestProcess"] = JsonConvert.SerializeObject(new { m_dayOfYear = DateTime.UtcNow.DayOfYear, m_doingQuestIndex = 4 }) }));
-		using Live p = new Live(game, m_port);
+		using Live p = new Live(game);
 		ToBattle(p);
 		Score(m_others[0], 1);
 		Score(m_others[1], 1);

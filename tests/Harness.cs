@@ -68,16 +68,21 @@ public sealed class GameSession
 
 	public GameSession(int port) { m_port = port; }
 
-	// Runs the player over the commands and returns what it printed.
-	public string Run(params string[] commands)
+	internal Process StartPlayer()
 	{
 		Log.Clear();
-		Process p = ServerFixture.Start("Player", "", info =>
+		return ServerFixture.Start("Player", "", info =>
 		{
 			info.Environment["http_proxy"] = "http://127.0.0.1:" + m_port;
 			info.Environment["GAME_DATA_PATH"] = DataPath;
 			foreach (var e in Env) info.Environment[e.Key] = e.Value;
 		}, Log);
+	}
+
+	// Runs the player over the commands and returns what it printed.
+	public string Run(params string[] commands)
+	{
+		Process p = StartPlayer();
 		p.StandardInput.Write(string.Join("\n", commands) + "\n");
 		p.StandardInput.Close();
 		string output = p.StandardOutput.ReadToEnd();
@@ -85,4 +90,19 @@ public sealed class GameSession
 		p.WaitForExit();
 		return output;
 	}
+}
+
+// A player run typed step by step; each step returns what its commands printed.
+public sealed class Live : IDisposable
+{
+	readonly Process m_p;
+	public Live(GameSession game) { m_p = game.StartPlayer(); }
+	public string Step(params string[] commands)
+	{
+		m_p.StandardInput.Write(string.Join("\n", commands) + "\nshow ~\n");
+		StringBuilder screen = new StringBuilder();
+		for (string line; (line = m_p.StandardOutput.ReadLine()) != null && line != "--- screen ~";) screen.AppendLine(line);
+		return screen.ToString();
+	}
+	public void Dispose() { m_p.StandardInput.Close(); m_p.StandardOutput.ReadToEnd(); m_p.WaitForExit(); }
 }

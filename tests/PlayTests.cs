@@ -39,23 +39,6 @@ public class PlayTests
 		return game;
 	}
 
-	// A player run typed step by step; each step returns the screens its commands printed.
-	sealed class Live : IDisposable
-	{
-		readonly Process m_p;
-		public Live(GameSession game, int port)
-		{
-			m_p = ServerFixture.Start("Player", "", i => { i.Environment["http_proxy"] = "http://127.0.0.1:" + port; i.Environment["GAME_DATA_PATH"] = game.DataPath; }, game.Log);
-		}
-		public string Step(params string[] commands)
-		{
-			m_p.StandardInput.Write(string.Join("\n", commands) + "\nshow ~\n");
-			StringBuilder screen = new StringBuilder();
-			for (string line; (line = m_p.StandardOutput.ReadLine()) != null && line != "--- screen ~";) screen.AppendLine(line);
-			return screen.ToString();
-		}
-		public void Dispose() { m_p.StandardInput.Close(); m_p.StandardOutput.ReadToEnd(); m_p.WaitForExit(); }
-	}
 
 	record Tile(float Time, int Lane, bool Long);
 
@@ -138,7 +121,7 @@ public class PlayTests
 
 		// The connection drops once the menu is up.
 		ServerFixture cdn = new ServerFixture();
-		using Live play = new Live(Session(cdn.Port, played: "First Snow"), cdn.Port);
+		using Live play = new Live(Session(cdn.Port, played: "First Snow"));
 		play.Step("wait 2");
 		cdn.Dispose();
 		for (bool up = true; up; Thread.Sleep(50))
@@ -151,7 +134,7 @@ public class PlayTests
 	[Fact]
 	public void TilesFollowTheNotesAndTapsScoreUntilTheRespawnsRunOut()
 	{
-		using Live play = new Live(Session(m_port, diamonds: 30), m_port);
+		using Live play = new Live(Session(m_port, diamonds: 30));
 		List<Tile> tiles = Tiles(play.Step("wait 2", "click QuickStart", "wait 1", "show Lanes"));
 		Assert.Equal(Notes("Resources/initpack/first_snow_mid.bytes"), tiles.Select(t => Math.Round(t.Time, 2)));
 
@@ -202,7 +185,7 @@ public class PlayTests
 	// First Snow: 10 perfect hits, a miss, cancel to the result; Retry, a miss, time out to the result; Back.
 	static string[] PlayTwice(GameSession game, int port)
 	{
-		using Live play = new Live(game, port);
+		using Live play = new Live(game);
 		List<Tile> tiles = Tiles(play.Step("wait 2", "click QuickStart", "wait 1", "show Lanes"));
 		return Screens(play.Step(Cat(new Touches(tiles).Hit(0, 10), new[] { "wait 4", "click Popup/Cancel", "wait 0.02", "show", "wait 2.5", "show",
 			"show ResultView/Stars", "click Retry", "wait 1", "click PlayButton", "wait 13", "show", "click Back", "wait 1", "show", "show HomePanel/Songs" })));
