@@ -130,7 +130,7 @@ namespace UnityEngine
 	public class AudioSource : Behaviour
 	{
 		public AudioClip clip;
-		public float pitch = 1f, volume = 1f;
+		public float pitch = 1f;
 		public bool isPlaying { get; private set; }
 		float m_time;
 		public float time { get { return m_time; } set { m_time = value; } }

@@ -155,8 +155,6 @@ namespace UnityEngine
 	public class MonoBehaviour : Behaviour
 	{
 		public Coroutine StartCoroutine(IEnumerator routine) { return Runtime.StartCoroutine(this, routine); }
-		public void StopAllCoroutines() { Runtime.coroutines.RemoveAll(c => c.owner == this); }
-		public void Invoke(string method, float delay) { StartCoroutine(Runtime.Delayed(delay, () => Runtime.Message(this, method))); }
 	}
 
 	public class Transform : Component, IEnumerable
@@ -164,12 +162,9 @@ namespace UnityEngine
 		internal Transform m_parent;
 		internal readonly List<Transform> children = new List<Transform>();
 		public Vector3 localScale = Vector3.one, localPosition;
-		public Quaternion localRotation;
 
 		public Transform parent { get { return m_parent; } set { SetParent(value); } }
 		public Transform root { get { return m_parent == null ? this : m_parent.root; } }
-		public int childCount { get { return children.Count; } }
-		public Transform GetChild(int i) { return children[i]; }
 		public IEnumerator GetEnumerator() { return children.ToList().GetEnumerator(); }
 
 		public void SetParent(Transform p) { SetParent(p, true); }
@@ -209,8 +204,6 @@ namespace UnityEngine
 		public Vector2 anchoredPosition { get { return localPosition; } set { localPosition = value; } }
 		public Rect rect { get { return new Rect(-sizeDelta.x * pivot.x, -sizeDelta.y * pivot.y, sizeDelta.x, sizeDelta.y); } }
 	}
-
-	public struct Quaternion { public static Quaternion identity { get { return new Quaternion(); } } }
 
 	public static class RectTransformUtility
 	{

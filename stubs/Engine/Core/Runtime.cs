@@ -189,12 +189,6 @@ namespace UnityEngine
 			else { int next = frame + 1; c.wait = () => frame >= next; }
 		}
 
-		internal static IEnumerator Delayed(float seconds, Action action)
-		{
-			yield return new WaitForSeconds(seconds);
-			action();
-		}
-
 		// Instantiate: clones the hierarchy (into a view template while one is being built), copies serialized fields and remaps references that
 		// point inside it; the clone's behaviours get Awake and OnEnable at once.
 		internal static Object Clone(Object original, Transform parent)
@@ -301,11 +295,10 @@ namespace UnityEngine
 		public const float frameTime = 1f / 60f;
 		public static float timeScale = 1f;
 		public static float time { get; private set; }
-		public static float realtimeSinceStartup { get; private set; }
 		public static int frameCount { get { return Runtime.frame; } }
 		public static float deltaTime { get { return frameTime * timeScale; } }
 		public static float unscaledDeltaTime { get { return frameTime; } }
-		internal static void Advance() { time += deltaTime; realtimeSinceStartup += frameTime; }
+		internal static void Advance() { time += deltaTime; }
 	}
 }
 
