@@ -137,39 +137,26 @@ public class FacebookTests
 		Api(m_server.Port, "updateUserInfo", "userID=10001", "level=1", "diamond=20");
 		Api(m_server.Port, "updateUserScore", "userID=10001", "songID=first_snow", "userScore=0", "allowLower=1");
 		GameSession game = new GameSession(m_server);
-		Process p = ServerFixture.Start("Player", "", i => {
-			i.Environment["http_proxy"] = "http://127.0.0.1:" + m_server.Port;
-			i.Environment["GAME_DATA_PATH"] = game.DataPath;
-			i.Environment["GAME_DEBUG_BUILD"] = "1";
-		}, game.Log);
-		string Step(params string[] commands)
-		{
-			p.StandardInput.Write(string.Join("\n", commands) + "\nshow ~\n");
-			p.StandardInput.Flush();
-			StringBuilder screen = new StringBuilder();
-			for (string line; (line = p.StandardOutput.ReadLine()) != null && line != "--- screen ~";) screen.AppendLine(line);
-			return screen.ToString();
-		}
+		game.Env["GAME_DEBUG_BUILD"] = "1";
+		using Live p = new Live(game);
 
 		// A debug build's level button gives 99 exp: level 2 and its 2 diamonds.
-		Step("wait 2", "click HomePanel/Facebook", "wait 1", "click TopbarController/Level");
+		p.Step("wait 2", "click HomePanel/Facebook", "wait 1", "click TopbarController/Level");
 		Assert.Contains("'level':2,", Me(m_server.Port));
 		Assert.Contains("'diamond':22}", Me(m_server.Port));
 
 		// The first tile hit at its frame (960 px a second above the hit line), the rest missed.
-		var tiles = Regex.Matches(Step("click QuickStart", "wait 1", "show Lanes"), @"Lane(\d)/TileEntry/Tile @\(0, ([\d.]+)\)\n(\S+LongNode)?")
+		var tiles = Regex.Matches(p.Step("click QuickStart", "wait 1", "show Lanes"), @"Lane(\d)/TileEntry/Tile @\(0, ([\d.]+)\)\n(\S+LongNode)?")
 			.Select(m => (Frame: (int)Math.Ceiling(double.Parse(m.Groups[2].Value, CultureInfo.InvariantCulture) / 16 + 0.5), Lane: m.Groups[1].Value, Long: m.Groups[3].Success)).OrderBy(t => t.Frame).ToList();
 		string touch = tiles[0].Long ? "hold " + tiles[0].Lane + " " + Seconds(tiles[1].Frame - tiles[0].Frame - 2) : "tap " + tiles[0].Lane;
-		string result = Step("click PlayButton", "wait " + Seconds(tiles[0].Frame - 1), touch, "wait 8", "click Popup/Cancel", "wait 3", "show ResultView/Score");
+		string result = p.Step("click PlayButton", "wait " + Seconds(tiles[0].Frame - 1), touch, "wait 8", "click Popup/Cancel", "wait 3", "show ResultView/Score");
 		string score = Regex.Match(result, @"ResultView/Score @\S+ \S+: (\d+)").Groups[1].Value;
 		Assert.NotEqual("0", score);
 		Assert.Equal(score, Me(m_server.Port, "getUserScore"));
 
 		// The friends board shows the player's total as the server answered it.
 		string total = Regex.Match(Me(m_server.Port), @"'total_score':(\d+)").Groups[1].Value;
-		Assert.Contains(Rows(Step("click Back", "wait 1", "click HomePanel/Leaderboard", "wait 1", "show FBLeaderboard")), r => r.EndsWith(" Sam Taylor 2 " + total));
-		p.StandardInput.Close();
-		p.WaitForExit();
+		Assert.Contains(Rows(p.Step("click Back", "wait 1", "click HomePanel/Leaderboard", "wait 1", "show FBLeaderboard")), r => r.EndsWith(" Sam Taylor 2 " + total));
 	}
 }
 
@@ -185,8 +172,6 @@ public class FacebookScoreTests
 			// The engine's web client takes its proxy from http_proxy when it first sends.
 			string proxy = Environment.GetEnvironmentVariable("http_proxy");
 			Environment.SetEnvironmentVariable("http_proxy", "http://127.0.0.1:" + server.Port);
-			if (string.IsNullOrEmpty(Environment.GetEnvironmentVariable("GAME_DATA_PATH")))
-				Environment.SetEnvironmentVariable("GAME_DATA_PATH", Directory.CreateTempSubdirectory("game").FullName);
 			// A profile at level 5 (level 4 counted from 0).
 			if (LocalPlayerProfile.Instance is null) new GameObject("LocalPlayerProfile").AddComponent<LocalPlayerProfile>();
 			string saved = PlayerPrefs.GetString("DataInfo", null);

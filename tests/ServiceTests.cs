@@ -10,13 +10,6 @@ using Xunit;
 [Collection("engine")]
 public class ServiceTests
 {
-	public ServiceTests()
-	{
-		// PlayerPrefs saves in the data folder: a temporary one, never the user's home.
-		if (string.IsNullOrEmpty(Environment.GetEnvironmentVariable("GAME_DATA_PATH")))
-			Environment.SetEnvironmentVariable("GAME_DATA_PATH", Directory.CreateTempSubdirectory("game").FullName);
-	}
-
 	// On an inactive object: no Awake or Start (CoreManager.Start would start every service).
 	static T Off<T>() where T : Component
 	{
@@ -31,15 +24,6 @@ public class ServiceTests
 		Runtime.Frame();
 	}
 
-	static string Log(Action run)
-	{
-		TextWriter stderr = Console.Error;
-		StringWriter log = new StringWriter();
-		Console.SetError(log);
-		try { run(); } finally { Console.SetError(stderr); }
-		return log.ToString();
-	}
-
 	static void Click(Component root, string path) { root.transform.Find(path).GetComponent<Button>().onClick.Invoke(); }
 
 	[Fact]
@@ -48,7 +32,7 @@ public class ServiceTests
 		CoreManager core = Off<CoreManager>();
 		AdsManager ads = Off<AdsManager>();
 		int channels = AndroidNotificationCenter.GetNotificationChannels().Count(c => c.Id == "game_channel");
-		string log = Log(() => { core.showRating(); ads.ShowInterstitial(true); core.initNotification(); });
+		string log = EngineCollection.Log(() => { core.showRating(); ads.ShowInterstitial(true); core.initNotification(); });
 		Drop(core, ads);
 
 		Assert.Contains("OpenURL market://details?id=" + Application.identifier, log);

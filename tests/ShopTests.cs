@@ -116,8 +116,6 @@ public class StoreTests
 {
 	public StoreTests()
 	{
-		if (string.IsNullOrEmpty(Environment.GetEnvironmentVariable("GAME_DATA_PATH")))
-			Environment.SetEnvironmentVariable("GAME_DATA_PATH", Directory.CreateTempSubdirectory("game").FullName);
 		if (LocalPlayerProfile.Instance is null) new GameObject("LocalPlayerProfile").AddComponent<LocalPlayerProfile>();
 		IAPManager.Instance.Init();
 	}
@@ -127,15 +125,6 @@ public class StoreTests
 		Button button = root.transform.Find(path).GetComponent<Button>();
 		Assert.True(button.gameObject.activeInHierarchy, path + " is hidden");
 		button.onClick.Invoke();
-	}
-
-	static string Log(Action run)
-	{
-		TextWriter stderr = Console.Error;
-		StringWriter log = new StringWriter();
-		Console.SetError(log);
-		try { run(); } finally { Console.SetError(stderr); }
-		return log.ToString();
 	}
 
 	[Fact]
@@ -189,7 +178,7 @@ public class StoreTests
 		// The first reward asks for another ad while the first is still showing.
 		AdsManager.OnRewardAds again = ok => { if (rewards++ == 0) ads.ShowRewardedAds(); };
 		ads.onRewardAds += again;
-		string log = Log(() => { ads.ShowRewardedAds(); ads.ShowRewardedAds(); });
+		string log = EngineCollection.Log(() => { ads.ShowRewardedAds(); ads.ShowRewardedAds(); });
 		ads.onRewardAds -= again;
 		UnityEngine.Object.Destroy(go);
 		Runtime.Frame();
@@ -202,7 +191,7 @@ public class StoreTests
 	[Fact]
 	public void RestoringPurchasesReportsNothingToRestoreOnThisPlatform()
 	{
-		string log = Log(IAPManager.Instance.RestorePurchases);
+		string log = EngineCollection.Log(IAPManager.Instance.RestorePurchases);
 		Assert.Contains("RestorePurchases FAIL. Not supported on this platform. Current = " + Application.platform, log);
 	}
 }
