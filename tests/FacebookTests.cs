@@ -60,15 +60,21 @@ public class FacebookTests
 	static IEnumerable<string> Others(int rank, int score, int count) { return Enumerable.Range(0, count).Select(i => (rank + i) + "  1 " + (score - 10 * i)); }
 
 	[Fact]
-	public void SigningInFromTheHomePanelShowsTheNameAndPictureThereAndOnTheResultAndLoadsTheFriends()
+	public void SigningInOnTheResultShowsTheNameAndPictureThereAndOnTheHomePanelOnlyAfterwardsAndLoadsTheFriends()
 	{
 		GameSession game = new GameSession(m_server);
-		string[] s = game.Run("wait 2", "show HomePanel", "click HomePanel/Facebook", "wait 1", "show HomePanel", "click QuickStart", "wait 1",
-			"click PlayButton", "wait 8", "click Popup/Cancel", "wait 1", "show ResultView").Split("--- screen");
+		string[] s = game.Run("wait 2", "show HomePanel", "click QuickStart", "wait 1", "click PlayButton", "wait 8", "click Popup/Cancel", "wait 1",
+			"show ResultView", "click ResultView/Facebook", "wait 1", "show ResultView", "click Back", "wait 1", "show HomePanel").Split("--- screen");
 
 		Assert.Contains("HomePanel/Facebook @(0, 0) [button]", s[1]);
-		Assert.DoesNotContain("/Facebook @", s[2] + s[3]);
-		foreach (string screen in new[] { s[2], s[3] })
+		Assert.Contains("ResultView/Facebook @(0, 0) [button]", s[2]);
+		// Hidden until signed in; the home quest row shows only its active marker.
+		Assert.DoesNotContain("FacebookLoggedIn", s[1] + s[2]);
+		Assert.Contains("HomePanel/DailyQuest/Active @", s[1]);
+		Assert.DoesNotContain("DailyQuest/Locked", s[1]);
+		Assert.DoesNotContain("DailyQuest/ReadyToClaim", s[1]);
+		Assert.DoesNotContain("/Facebook @", s[3] + s[4]);
+		foreach (string screen in new[] { s[3], s[4] })
 		{
 			Assert.Contains("FacebookLoggedIn/Name @(0, 0): Sam Taylor\n", screen);
 			Assert.Contains("FacebookLoggedIn/Picture @(0, 0) [picture]\n", screen);
@@ -101,6 +107,14 @@ public class FacebookTests
 			Assert.Contains("Level/Text @(0, 0): 5\n", s[3]);
 			Assert.Contains("Diamonds/Text @(0, 0): 90\n", s[3]);
 		}
+	}
+
+	[Fact]
+	public void TheResultScreensRankButtonOpensTheBoard()
+	{
+		string screen = new GameSession(m_server).Run("wait 2", "click QuickStart", "wait 1", "click PlayButton", "wait 8", "click Popup/Cancel", "wait 1",
+			"click TopbarController/Rank", "wait 1", "show ResultView/FBLeaderboard/Tabs");
+		Assert.Contains("FBLeaderboard/Tabs/Friends/Image", screen);
 	}
 
 	[Fact]

@@ -115,7 +115,7 @@ public class MenuTests
 		var today = Csv("daily_quests").Where(q => q["Group"] == DateTime.UtcNow.DayOfWeek.ToString().ToUpper() && q["ParamKey"] != "HEADPHONE").ToList();
 		int[] target = today.Select(q => int.Parse(q["ParamValue"])).ToArray();
 		string[] s = Screens(Game(prefs: new { DailyQuestProcess = Quest(1, 100000) }), "wait 2", "click DailyQuest/Open", "show DailyQuest/Quests",
-			"click DailyQuest/Claim", "wait 1", "show DailyQuest/Quests", "show TopbarController");
+			"click ReadyToClaim/Claim", "wait 1", "show DailyQuest/Quests", "click ReadyToClaim/Claim", "show TopbarController");
 
 		// Each row: its progress, then A(ctive), L(ocked), R(eadyToClaim) where shown.
 		string[] Rows(string screen) { return screen.Split("Quests/DailyQuestEntry @").Skip(1).Select(e => Regex.Match(e, @"Progress/Text @\(0, 0\): (\d+/\d+)").Groups[1].Value
@@ -123,6 +123,7 @@ public class MenuTests
 		// Earlier quests full, the current one with its progress, later ones locked at 0.
 		string[] Expected(int doing, string current) { return target.Select((t, i) => i < doing ? $"{t}/{t}" : i == doing ? string.Format(current, t) : $"0/{t} L").ToArray(); }
 		Assert.Equal(Expected(1, "{0}/{0} A R"), Rows(s[1]));
+		// The next quest at 0 has no Claim: the reward is paid once.
 		Assert.Equal(Expected(2, "0/{0} A"), Rows(s[2]));
 		Assert.Contains("Diamonds/Text @(0, 0): " + (20 + int.Parse(today[1]["RubyReward"])) + "\n", s[3]);
 		Assert.Contains("Level/Exp @(0, 0) " + Fill(int.Parse(today[1]["EXPReward"]) / (float)Level(0, "ExpNeedtoNextLevel")) + "\n", s[3]);

@@ -114,7 +114,7 @@ public class PlayTests
 	public void ARemoteSongIsDownloadedAndPlayedAndAFailedDownloadLeavesTheMenuUsable()
 	{
 		GameSession game = Session(m_port, played: "First Snow");
-		string output = game.Run("wait 2", "click QuickStart", "show", "show", "show", "show", "wait 1", "show", "show Lanes");
+		string output = game.Run("wait 2", "click Tabs/Song", Row + " 2", "show", "show", "show", "show", "wait 1", "show", "show Lanes");
 		Has(output, "LoadingLayer/Bar/Fill fill 0.67", "GameplayView/Name: Paper Lanterns");
 		string song = Path.Combine(game.DataPath, "dancingtiles/public/paper_lanterns.");
 		Assert.Equal(Notes(song + "mid"), Tiles(output).Select(t => Math.Round(t.Time, 2)));

@@ -100,24 +100,29 @@ static class Program
 
 	static bool PathEndsWith(Transform t, string path) { return t.path == path || t.path.EndsWith("/" + path); }
 
-	static void Click(string path)
+	// The N-th (default first) active, clickable match; a handler's exception is logged, as Unity's event system does.
+	static void Click(string arg)
 	{
+		string[] words = arg.Split(' ');
+		int nth = 1;
+		bool numbered = words.Length > 1 && int.TryParse(words[words.Length - 1], out nth);
+		if (!numbered) nth = 1;
+		string path = numbered ? string.Join(" ", words.Take(words.Length - 1)) : arg;
 		foreach (Transform t in Live().Where(t => PathEndsWith(t, path)).ToList())
 		{
 			Button button = t.GetComponent<Button>();
-			if (button != null && button.enabled && button.interactable)
-			{
-				button.onClick.Invoke();
-				return;
-			}
 			EventTrigger trigger = t.GetComponent<EventTrigger>();
-			if (trigger != null && trigger.enabled)
+			bool isButton = button != null && button.enabled && button.interactable;
+			if (!isButton && (trigger == null || !trigger.enabled) || --nth > 0) continue;
+			try
 			{
-				trigger.Press(new Vector2(Screen.width / 2, Screen.height / 2));
-				return;
+				if (isButton) button.onClick.Invoke();
+				else trigger.Press(new Vector2(Screen.width / 2, Screen.height / 2));
 			}
+			catch (Exception e) { Debug.LogException(e is System.Reflection.TargetInvocationException ? e.InnerException : e); }
+			return;
 		}
-		Console.Error.WriteLine("No button to click: " + path);
+		Console.Error.WriteLine("No button to click: " + arg);
 	}
 
 	static string Text(Transform t)

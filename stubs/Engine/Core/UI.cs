@@ -71,12 +71,13 @@ namespace UnityEngine.Events
 
 	public abstract class UnityEventBase
 	{
-		// Calls wired in a view (the inspector's persistent listeners): a method of a component.
+		// Calls wired in a view (the inspector's persistent listeners): a method of a component of that
+		// type, the target itself or the nearest among its parents.
 		internal readonly List<(Component target, MethodInfo method, object[] args)> persistent = new List<(Component, MethodInfo, object[])>();
 
-		internal void AddPersistent(Component target, string method, string arg)
+		internal void AddPersistent(Component target, Type type, string method, string arg)
 		{
-			MethodInfo m = target.GetType().GetMethods().First(x => x.Name == method && x.GetParameters().Length == (arg == null ? 0 : 1));
+			MethodInfo m = type.GetMethods().First(x => x.Name == method && x.GetParameters().Length == (arg == null ? 0 : 1));
 			object[] args = arg == null ? new object[0] : new[] { Convert.ChangeType(arg, m.GetParameters()[0].ParameterType) };
 			persistent.Add((target, m, args));
 		}
@@ -92,7 +93,12 @@ namespace UnityEngine.Events
 		protected void InvokePersistent()
 		{
 			foreach (var p in persistent.ToArray())
-				p.method.Invoke(p.target, p.args);
+				for (Transform t = p.target.transform; t != null; t = t.parent)
+					if (t.GetComponent(p.method.ReflectedType) != null)
+					{
+						p.method.Invoke(t.GetComponent(p.method.ReflectedType), p.args);
+						break;
+					}
 		}
 	}
 

@@ -1,5 +1,5 @@
 // Stand-in for Unity's prefabs: builds a view template from Resources/prefabs/<Type>.json
-// (objects with their components and buttons, fields bound to paths; see DESIGN.md, Views).
+// (objects with their components and buttons, fields bound to paths, objects that start hidden; see DESIGN.md, Views).
 // The template is in no scene: no message reaches it until Instantiate makes a live copy.
 using System;
 using System.Collections.Generic;
@@ -28,11 +28,13 @@ namespace UnityEngine
 					GameObject go = Path(root, p.Name);
 					foreach (string entry in p.Value.Values<string>())
 					{
-						Match button = Regex.Match(entry, @"^(\w+)=(\w+)(?:\((.*)\))?$");
+						Match button = Regex.Match(entry, @"^(\w+)=(?:(\w+)\.)?(\w+)(?:\((.*)\))?$");
 						string typeOf = button.Success ? button.Groups[1].Value : entry;
 						Component c = go.GetComponent(FindType(typeOf)) ?? Add(go, FindType(typeOf));
+						// Button=Type.Method: the nearest Type among the button's parents, found at click time.
 						if (button.Success)
-							((UI.Button)c).onClick.AddPersistent(main, button.Groups[2].Value, button.Groups[3].Success ? button.Groups[3].Value : null);
+							((UI.Button)c).onClick.AddPersistent(button.Groups[2].Success ? c : main, button.Groups[2].Success ? FindType(button.Groups[2].Value) : main.GetType(),
+								button.Groups[3].Value, button.Groups[4].Success ? button.Groups[4].Value : null);
 					}
 				}
 				foreach (JProperty p in (view["fields"] as JObject)?.Properties() ?? Enumerable.Empty<JProperty>())
@@ -50,6 +52,8 @@ namespace UnityEngine
 						f.SetValue(main, Bind(root, (string)p.Value, f.FieldType));
 				}
 				FillMissing(main);
+				foreach (string hidden in view["inactive"]?.Values<string>() ?? Enumerable.Empty<string>())
+					Path(root, hidden).active = false;
 				return root;
 			}
 			finally
