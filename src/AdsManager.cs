@@ -129,7 +129,8 @@ public class AdsManager : MonoBehaviour
 			AppLovin.LoadRewardedInterstitial(null);
 		}
 
-		if (AD_SHOW_BANNER)
+		// ironSource shows its banner on init; a player with remove ads gets it hidden.
+		if (AD_SHOW_BANNER && !(checkRemoveAds != null && checkRemoveAds()))
         {
             ShowBanner();
         }
@@ -264,6 +265,9 @@ public class AdsManager : MonoBehaviour
 
     public void ShowInterstitial(bool force = false)
     {
+        // Remove ads stops interstitials, but not the forced one that stands in for a rewarded video.
+        if (!force && checkRemoveAds != null && checkRemoveAds())
+            return;
         if ((m_lastShowInter.AddSeconds(AD_INTERSTITIAL_INTERVAL) < DateTime.UtcNow && m_freePassInter >= AD_INTERSTITIAL_FREE)
             || force)
         {
@@ -344,10 +348,13 @@ public class AdsManager : MonoBehaviour
             AppLovin.PreloadInterstitial();
         }
 
-        // Every AppLovin event, including load notices, resets the reward type and busy flag.
-        m_thisRewardType = AdsRewardType.NONE;
+        // The reward type and busy flag are reset once the ad is over: hidden, or failed to load.
+        if (ev.Contains("HIDDEN") || ev.Contains("FAILED"))
+        {
+            m_thisRewardType = AdsRewardType.NONE;
 
-        m_bIsShowingAds = false;
+            m_bIsShowingAds = false;
+        }
     }
 
     public void ShowUnityAd(string zone = "")

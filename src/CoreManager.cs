@@ -66,6 +66,30 @@ public class CoreManager : MonoBehaviour
         AdsManager.Instance.onRewardAds -= action;
     }
 
+	/// <summary>
+	/// Grants the reward chosen by the last setRewardType call; a failed ad or any other type gives
+	/// nothing.
+	/// </summary>
+	public void Instance_onRewardAds(bool isSuccess = true)
+	{
+		if (isSuccess)
+		{
+			Debug.Log("MARLO - SHOW REWARD AD SUCCESS 2");
+
+			switch (CoreManager.Instance.getRewardType()) 
+			{
+				case AdsManager.AdsRewardType.TYPE_1:
+					LocalPlayerProfile.Instance.GetRewardAd_Diamond ();
+					break;
+				case AdsManager.AdsRewardType.TYPE_2:
+					LocalPlayerProfile.Instance.GetRewardAd_Life ();
+					break;
+				default:
+					break;
+			}
+		}
+	}
+
     public void resetRewardType()
     {
         AdsManager.Instance.m_thisRewardType = AdsManager.AdsRewardType.NONE;
@@ -216,6 +240,9 @@ public class CoreManager : MonoBehaviour
         });
 
 
+        // Rewards are granted here, on every screen; remove ads is asked before a banner or an interstitial.
+        setRewardAdsCallback(Instance_onRewardAds);
+        setCheckRemoveAdsCallback(() => LocalPlayerProfile.Instance.IsRemoveAds);
         // Ads start right away and do not wait for Firebase to finish.
         AdsManager.Instance.InitAds();
 

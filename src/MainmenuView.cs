@@ -158,33 +158,8 @@ public class MainmenuView : MonoBehaviour
 		// Init
 		FBLeaderboard.IsSong = false;
 		IAPManager.Instance.Init();
-		CoreManager.Instance.setRewardAdsCallback(Instance_onRewardAds);
 	}
 	
-	/// <summary>
-	/// Grants the reward chosen by the last setRewardType call; a failed ad or any other type gives
-	/// nothing.
-	/// </summary>
-	public void Instance_onRewardAds(bool isSuccess = true)
-	{
-		if (isSuccess)
-		{
-			Debug.Log("MARLO - SHOW REWARD AD SUCCESS 2");
-
-			switch (CoreManager.Instance.getRewardType()) 
-			{
-				case AdsManager.AdsRewardType.TYPE_1:
-					LocalPlayerProfile.Instance.GetRewardAd_Diamond ();
-					break;
-				case AdsManager.AdsRewardType.TYPE_2:
-					LocalPlayerProfile.Instance.GetRewardAd_Life ();
-					break;
-				default:
-					break;
-			}
-		}
-	}
-
 	void Awake()
 	{
 	}
@@ -408,10 +383,4 @@ public class MainmenuView : MonoBehaviour
 	{
 		GameConfigManager.Instance.RemoveBackkeyEvent(BackkeyEvent);
 	}
-
-    void OnDestroy()
-    {
-		// Unregister so the ad manager stops calling into a destroyed view.
-		CoreManager.Instance.removeRewardAdsCallback (Instance_onRewardAds);
-    }
 }

@@ -52,14 +52,36 @@ public class ShopTests
 		Assert.Equal(2, Regex.Matches(game.Log.ToString(), @"diamond_[24]00: unpaid").Count);
 	}
 
-	// The result screen's button is left out: there no handler grants the reward (MainmenuView's is gone).
 	[Fact]
-	public void FreeDiamondsFromTheHomeAndModePanelsGiveTwentyEach()
+	public void EachRewardedAdGrantsOnceOnEveryScreenAfterTheMenuWasLeftAndCameBack()
 	{
-		string[] s = Session().Run("wait 2", "click HomePanel/FreeDiamonds", "show", "click AdsPopupShop/Ok",
-			"click Tabs/Mode", "click ModePanel/FreeDiamonds", "click AdsPopupShop/Ok", "show").Split("--- screen");
+		string[] quit = { "click QuickStart", "wait 1", "click Pause", "click IngameMenu/Quit", "click CommonPopup/Ok", "wait 1" };
+		GameSession game = Session();
+		string[] s = game.Run(new[] { "wait 2" }.Concat(quit).Concat(quit).Concat(quit).Concat(new[] { "click HomePanel/FreeDiamonds", "show", "click AdsPopupShop/Ok",
+			"click Tabs/Mode", "click ModePanel/FreeDiamonds", "click AdsPopupShop/Ok", "show", "click QuickStart", "wait 1", "click PlayButton", "wait 8",
+			"click Popup/Cancel", "wait 1", "click ResultView/FreeDiamonds", "click AdsPopupShop/Ok", "show", "click Lives", "click NeedMoreLife/Free",
+			"click AdsPopupShop/Ok", "click Diamonds", "click DiamondShop/Free", "click AdsPopupShop/Ok", "show" }).ToArray()).Split("--- screen");
 		Assert.Contains("HomePanel/AdsPopupShop/Header: GET FREE DIAMONDS\n", s[1]);
 		Assert.Contains("TopbarController/Diamonds/Text: 60\n", s[2]);
+		Assert.Contains("ResultView/TopbarController/Diamonds/Text: 80\n", s[3]);
+		// Four plays took four lives of five; the result's shops grant ten lives and twenty diamonds.
+		Assert.Contains("NeedMoreLife/Lives: x11\n", s[4]);
+		Assert.Contains("DiamondShop/Diamonds: x100\n", s[4]);
+		Assert.Contains("\"m_ruby\":100,", Prefs(game)["DataInfo"].ToString());
+	}
+
+	[Fact]
+	public void RemoveAdsHidesTheBannerAndStopsInterstitialsButRewardedAdsStay()
+	{
+		GameSession game = Session("{\"IsRemoveAds\":1,\"AdInterInterval\":0,\"AdInterFree\":0}");
+		string screen = game.Run("wait 2", "click QuickStart", "wait 1", "click PlayButton", "wait 8", "click Popup/Cancel", "wait 1",
+			"click ResultView/FreeDiamonds", "click AdsPopupShop/Ok", "show");
+		string log = game.Log.ToString();
+		Assert.Contains("Scene Result", log);
+		Assert.Contains("ZENNOREL - HIDE BANNER AD IRONSRC", log);
+		Assert.DoesNotContain("SHOW BANNER AD", log);
+		Assert.DoesNotContain("SHOW INTER AD", log);
+		Assert.Contains("Diamonds/Text: 40\n", screen);
 	}
 
 	[Fact]
@@ -74,6 +96,7 @@ public class ShopTests
 		var applovin = ad(0);
 		Assert.Contains("ZENNOREL - SHOW REWARD AD START APPLOVIN", applovin.log);
 		Assert.Contains("Banner shown (AppLovin)", applovin.log);
+		Assert.Contains("Diamonds/Text: 40\n", applovin.screen);
 		Assert.Equal(1, (int)applovin.prefs["AdTotalView"]);
 		var ironSource = ad(2);
 		Assert.Contains("ZENNOREL - SHOW REWARD AD START IRONSRC", ironSource.log);
