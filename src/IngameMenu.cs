@@ -38,6 +38,7 @@ public class IngameMenu : MonoBehaviour
         if(popup != null)
         {
             popup.ShowOkCancelPopup("Confirm", "Do you want to quit?", () => {
+                LocalPlayerProfile.Instance.isPlayingAdsMusic = false;
                 Main.Instance.LoadScene("MainMenu");
             }, null);
         }

@@ -197,7 +197,7 @@ public class MainmenuView : MonoBehaviour
 	}
 
 	/// <summary>
-	/// Rules in order: level lock, then gem price for unowned songs, then a coin charge. Setting
+	/// Rules in order: level lock, then gem price for unowned songs unless premium, then a coin charge. Setting
 	/// playingJMusic is what makes Update start the play.
 	/// </summary>
 	public void OnSelectedMusic(JObject jMusic)
@@ -213,7 +213,7 @@ public class MainmenuView : MonoBehaviour
 				popup.ShowOkPopup(String.Empty, String.Format("Not reach level {0} yet!", levelUnlock), null);
             }
         }
-		else if (priceRuby > 0 && !LocalPlayerProfile.Instance.IsOwnedMusic(name))
+		else if (!LocalPlayerProfile.Instance.IsPremium && priceRuby > 0 && !LocalPlayerProfile.Instance.IsOwnedMusic(name))
 		{
 			// A successful gem payment starts the song with no extra coin charge.
 			if (LocalPlayerProfile.Instance.PayRubyToOwnMusic(name, priceRuby))

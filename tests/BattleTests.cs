@@ -38,13 +38,13 @@ public class BattleTests
 
 	JObject Join(string id) { return (JObject)Api("findBattle", "playerId=" + id, "fullName=User_" + id[^4..], "imgUrl=")["data"]; }
 
-	// A battle of three others of its own: an earlier one may still be open, so join until a join opens one.
-	void Fresh()
+	// A battle of its own with `others` others: an earlier one may still be open, so join until a join opens one.
+	void Fresh(int others)
 	{
 		JObject data;
 		do data = Join(m_others[0] = Guid.NewGuid().ToString("N")); while (data["players"].Count() > 1);
 		m_battle = (string)data["battleId"];
-		for (int i = 1; i < 3; i++) Join(m_others[i] = Guid.NewGuid().ToString("N"));
+		for (int i = 1; i < others; i++) Join(m_others[i] = Guid.NewGuid().ToString("N"));
 	}
 
 	JObject Status(string id, int ready = 1) { return (JObject)Api("getBattleStatus", "playerId=" + id, "battleId=" + m_battle, "dataReady=" + ready)["data"]; }
@@ -52,18 +52,18 @@ public class BattleTests
 	static JObject Prefs(GameSession game) { return JObject.Parse(File.ReadAllText(Path.Combine(game.DataPath, "playerprefs.json"))); }
 
 
-	string Lobby(Live p)
+	string Lobby(Live p, int others = 3)
 	{
-		Fresh();
+		Fresh(others);
 		return p.Step("wait 2", "click Tabs/Mode", "click Battle", "wait 1", "show BattleLobbyPopup");
 	}
 
-	// Four players: 5 s from the player's join; the others are ready; returns the first screen of the battle.
-	string ToBattle(Live p)
+	// Four players: 5 s from the player's join, three: 10 s; the others are ready; returns the first screen of the battle.
+	string ToBattle(Live p, int others = 3)
 	{
-		Lobby(p);
-		foreach (string id in m_others) Status(id);
-		Thread.Sleep(3000);
+		Lobby(p, others);
+		foreach (string id in m_others.Take(others)) Status(id);
+		Thread.Sleep(others == 3 ? 3000 : 8000);
 		string s;
 		for (int n = 0; !(s = p.Step("wait 0.25", "show")).Contains("GameplayView [view]"); n++) Assert.True(n < 60, "no battle");
 		return s;
@@ -78,6 +78,14 @@ public class BattleTests
 		string lane = tiles[0].Groups[1].Value;
 		return ((y(tiles[0]) + 0.05f).ToString(CultureInfo.InvariantCulture),
 			tiles[0].Groups[3].Success ? $"hold {lane} {(y(tiles[1]) - y(tiles[0]) - 0.1f).ToString(CultureInfo.InvariantCulture)}" : "tap " + lane);
+	}
+
+	// The result's four slots: "name score rank Avatar [Reward]", scores not final in yellow.
+	const string Yellow = " [colour 1 0.92 0.02]";
+	static string Rows(string s)
+	{
+		return string.Join(" | ", Enumerable.Range(1, 4).Select(i =>
+			string.Join(" ", Regex.Matches(s, $@"Player{i}/(\w+) @\(0, 0\)(?:: ([^\n]*))?").Select(m => m.Groups[2].Success ? m.Groups[2].Value : m.Groups[1].Value))));
 	}
 
 	[Fact]
@@ -163,20 +171,34 @@ public class BattleTests
 		// A perfect hit (2); its answer carries the others' scores.
 		p.Step("wait " + hit.Wait, hit.Touch);
 
-		const string Yellow = " [colour 1 0.92 0.02]";
-		Func<string, string> rows = s => string.Join(" | ", Enumerable.Range(1, 4).Select(i =>
-			string.Join(" ", Regex.Matches(s, $@"Player{i}/(\w+) @\(0, 0\)(?:: ([^\n]*))?").Select(m => m.Groups[2].Success ? m.Groups[2].Value : m.Groups[1].Value))));
 		Assert.Equal($"{m_others[0]} 1{Yellow} 2 Avatar | {m_others[1]} 1{Yellow} 2 Avatar | {m_others[2]} 0{Yellow} 4 Avatar | You 2{Yellow} 1 Avatar",
-			rows(p.Step("click Battle/Resume", "wait 1", "show BattleResultView")));
+			Rows(p.Step("click Battle/Resume", "wait 1", "show BattleResultView")));
 
 		// Asked again after 3 s: everyone has finished, one other equals the player.
 		Score(m_others[0], 0, 1);
 		Score(m_others[1], 0, 1);
 		Score(m_others[2], 2, 1);
 		Assert.Equal($"{m_others[0]} 1 3 Avatar | {m_others[1]} 1 3 Avatar | {m_others[2]} 2 1 Avatar Reward | You 2 1 Avatar Reward",
-			rows(p.Step("wait 3", "show BattleResultView")));
+			Rows(p.Step("wait 3", "show BattleResultView")));
 		string menu = p.Step("wait 3", "click Exit", "wait 1", "show");
 		Assert.Contains("TopbarController/Diamonds/Text: 25\n", menu);
 		Assert.Matches(@"HomePanel/DailyQuest/Progress/Text: 1/\d+\n", menu);
+	}
+
+	[Fact]
+	public void APlayerAheadAsTheResultOpensButOvertakenIsNotRewarded()
+	{
+		using Live p = new Live(new GameSession(m_port));
+		ToBattle(p, 2);
+		var hit = Hit(p.Step("wait 3", "show Lanes"));
+		p.Step("wait " + hit.Wait, hit.Touch);
+		Assert.Equal($"{m_others[0]} 0{Yellow} 2 Avatar | {m_others[1]} 0{Yellow} 2 Avatar | You 2{Yellow} 1 Avatar | ",
+			Rows(p.Step("click Battle/Resume", "wait 1", "show BattleResultView")));
+
+		Score(m_others[0], 3, 1);
+		Score(m_others[1], 0, 1);
+		Assert.Equal($"{m_others[0]} 3 1 Avatar Reward | {m_others[1]} 0 3 Avatar | You 2 2 Avatar | ",
+			Rows(p.Step("wait 3", "show BattleResultView")));
+		Assert.Contains("TopbarController/Diamonds/Text: 20\n", p.Step("wait 3", "click Exit", "wait 1", "show"));
 	}
 }

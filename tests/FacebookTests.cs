@@ -83,6 +83,15 @@ public class FacebookTests
 	}
 
 	[Fact]
+	public void APlayerWhoSignedInIsSignedInAtOnceAfterARestart()
+	{
+		GameSession game = new GameSession(m_server);
+		game.Run("wait 2", "click HomePanel/Facebook", "wait 1");
+		Assert.Contains("FacebookLoggedIn/Name @(0, 0): Sam Taylor\n", game.Run("wait 2", "show HomePanel"));
+		Assert.Contains("FB Logged in when init", game.Log.ToString());
+	}
+
+	[Fact]
 	public void SigningInSendsANewPlayersProfileAndMergesAKnownOneBothWays()
 	{
 		using (ServerFixture server = new ServerFixture())

@@ -27,7 +27,7 @@ public class PlayTests
 	static string[] Cat(params IEnumerable<string>[] parts) { return parts.SelectMany(p => p).ToArray(); }
 
 	// A new player's data folder with a saved profile (LocalPlayerProfile's PlayerPrefs keys).
-	static GameSession Session(int port, int lives = 5, int diamonds = 20, string played = null, string liked = null, int quest = 0)
+	static GameSession Session(int port, int lives = 5, int diamonds = 20, string played = null, string liked = null, int quest = 0, bool premium = false)
 	{
 		GameSession game = new GameSession(port);
 		Func<object, string> json = JsonConvert.SerializeObject;
@@ -35,7 +35,7 @@ public class PlayTests
 			["DataInfo"] = json(new { m_coin = lives, m_lastRegenCoin = DateTimeOffset.UtcNow.ToUnixTimeSeconds(), m_ruby = diamonds }),
 			["DailyQuestProcess"] = json(new { m_dayOfYear = DateTime.UtcNow.DayOfYear, m_doingQuestIndex = quest }),
 			["PlayHistories"] = json(played == null ? new object() : new Dictionary<string, object> { [played] = new { m_star = 0, m_score = 1 } }),
-			["LikedMusics"] = json(liked == null ? new string[0] : new[] { liked }) }));
+			["LikedMusics"] = json(liked == null ? new string[0] : new[] { liked }), ["IsPremium"] = premium ? "1" : "0" }));
 		return game;
 	}
 
@@ -108,6 +108,15 @@ public class PlayTests
 		Assert.Matches(@"AdsPopup/Ok/Text: 0[45]:\d\d", s[3]);
 		Assert.DoesNotContain("AdsPopup", s[4]);
 		Has(s[4], "Diamonds/Text: 10\n", "SongPanel/Songs/MusicInfoEntry/PlayButton/Price/Text: x20");
+	}
+
+	[Fact]
+	public void APremiumPlayerPlaysAPricedSongForALifeAndKeepsTheDiamonds()
+	{
+		string[] s = Screens(Session(m_port, diamonds: 5, liked: "Copper Rain", premium: true).Run(Cat(new[] { "wait 2", "click Tabs/Song",
+			"click SongPanel/Tabs/Favorites", Row, "wait 1", "show" }, Quit, new[] { "show" })));
+		Has(s[1], "GameplayView/Name: Copper Rain");
+		Has(s[2], "Lives/Text: 4\n", "Diamonds/Text: 5\n");
 	}
 
 	[Fact]
@@ -208,6 +217,15 @@ public class PlayTests
 		Has(s[1], "MainmenuView [view]");
 		Assert.DoesNotContain("ResultView", s[1]);
 		Has(s[2].Split("Songs/MusicInfoEntry @")[1], "PlayButton/Play @");
+	}
+
+	[Fact]
+	public void APaidPlayAfterAQuitTrialEndsOnTheResultWithItsBest()
+	{
+		using Live play = new Live(Session(m_port, diamonds: 10, liked: "Copper Rain"));
+		play.Step(Cat(new[] { "wait 2", "click Tabs/Song", "click SongPanel/Tabs/Favorites", Row, "click AdsPopup/Ok", "wait 1" }, Quit));
+		List<Tile> tiles = Tiles(play.Step("click QuickStart", "wait 1", "show Lanes"));
+		Has(play.Step(Cat(new Touches(tiles).Hit(0, 1), new[] { "wait 4", "click Popup/Cancel", "wait 3", "show" })), "ResultView/Score: 2\n", "ResultView/Note: Best New");
 	}
 
 	[Fact]

@@ -1,7 +1,9 @@
 // Stand-in for the Facebook SDK (Facebook.Unity): FB.Init, login (the dialog accepts, as the graph's
 // signed-in user) and FB.API, which asks http://graph.example/ (through the proxy in http_proxy).
+// As the SDK does, the session is kept across launches: a file in the data folder, read by FB.Init.
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
@@ -55,9 +57,16 @@ namespace Facebook.Unity
 		public static bool IsInitialized { get; private set; }
 		public static bool IsLoggedIn { get { return IsInitialized && AccessToken.CurrentAccessToken != null; } }
 
+		static string SessionPath { get { return Path.Combine(Application.persistentDataPath, "facebook_session.json"); } }
+
 		public static void Init(InitDelegate onInitComplete = null, HideUnityDelegate onHideUnity = null)
 		{
 			IsInitialized = true;
+			if (File.Exists(SessionPath))
+			{
+				JObject saved = JObject.Parse(File.ReadAllText(SessionPath));
+				AccessToken.CurrentAccessToken = new AccessToken { UserId = (string)saved["UserId"], Permissions = saved["Permissions"].ToObject<List<string>>() };
+			}
 			Debug.Log("Facebook SDK initialized");
 			if (onInitComplete != null) onInitComplete();
 		}
@@ -95,6 +104,7 @@ namespace Facebook.Unity
 				List<string> granted = token != null ? (List<string>)token.Permissions : new List<string>();
 				granted.AddRange(permissions.Where(p => !granted.Contains(p)));
 				AccessToken.CurrentAccessToken = new AccessToken { UserId = me.ResultDictionary["id"].ToString(), Permissions = granted };
+				File.WriteAllText(SessionPath, JsonConvert.SerializeObject(AccessToken.CurrentAccessToken));
 				Debug.Log("Facebook login accepted: " + string.Join(",", granted));
 			}
 			if (callback != null) callback(result);
