@@ -88,6 +88,14 @@ public class BattleTests
 			string.Join(" ", Regex.Matches(s, $@"Player{i}/(\w+) @\(0, 0\)(?:: ([^\n]*))?").Select(m => m.Groups[2].Success ? m.Groups[2].Value : m.Groups[1].Value))));
 	}
 
+	// A perfect hit (2), whose answer carries the others' scores, then the result's first rows.
+	static string HitToResult(Live p)
+	{
+		var hit = Hit(p.Step("wait 3", "show Lanes"));
+		p.Step("wait " + hit.Wait, hit.Touch);
+		return Rows(p.Step("click Battle/Resume", "wait 1", "show BattleResultView"));
+	}
+
 	[Fact]
 	public void TheOnlineIdIsKeptAcrossRestarts()
 	{
@@ -167,12 +175,7 @@ public class BattleTests
 		ToBattle(p);
 		Score(m_others[0], 1);
 		Score(m_others[1], 1);
-		var hit = Hit(p.Step("wait 3", "show Lanes"));
-		// A perfect hit (2); its answer carries the others' scores.
-		p.Step("wait " + hit.Wait, hit.Touch);
-
-		Assert.Equal($"{m_others[0]} 1{Yellow} 2 Avatar | {m_others[1]} 1{Yellow} 2 Avatar | {m_others[2]} 0{Yellow} 4 Avatar | You 2{Yellow} 1 Avatar",
-			Rows(p.Step("click Battle/Resume", "wait 1", "show BattleResultView")));
+		Assert.Equal($"{m_others[0]} 1{Yellow} 2 Avatar | {m_others[1]} 1{Yellow} 2 Avatar | {m_others[2]} 0{Yellow} 4 Avatar | You 2{Yellow} 1 Avatar", HitToResult(p));
 
 		// Asked again after 3 s: everyone has finished, one other equals the player.
 		Score(m_others[0], 0, 1);
@@ -190,10 +193,7 @@ public class BattleTests
 	{
 		using Live p = new Live(new GameSession(m_port));
 		ToBattle(p, 2);
-		var hit = Hit(p.Step("wait 3", "show Lanes"));
-		p.Step("wait " + hit.Wait, hit.Touch);
-		Assert.Equal($"{m_others[0]} 0{Yellow} 2 Avatar | {m_others[1]} 0{Yellow} 2 Avatar | You 2{Yellow} 1 Avatar | ",
-			Rows(p.Step("click Battle/Resume", "wait 1", "show BattleResultView")));
+		Assert.Equal($"{m_others[0]} 0{Yellow} 2 Avatar | {m_others[1]} 0{Yellow} 2 Avatar | You 2{Yellow} 1 Avatar | ", HitToResult(p));
 
 		Score(m_others[0], 3, 1);
 		Score(m_others[1], 0, 1);
