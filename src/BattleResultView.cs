@@ -128,8 +128,8 @@ public class BattleResultView : MonoBehaviour
 			JObject jPlayer = jPlayers[playerIndexes[i]] as JObject;
 			string id = JsonHelper.GetString(jPlayer, "id");
 
-			//	reward the winner of the final result once
-			if (!this.m_gotReward && bFinal && id == OnlinePlayerProfile.Instance.dataInfo.m_onlineId && rankings[i] == 0) {
+			//	reward the winner once every player has finished
+			if (!this.m_gotReward && System.Array.TrueForAll(playerFinisheds, f => f) && id == OnlinePlayerProfile.Instance.dataInfo.m_onlineId && rankings[i] == 0) {
 				this.m_gotReward = true;
 				LocalPlayerProfile.Instance.ruby += 5;
 				LocalPlayerProfile.Instance.IncDailyQuestProcess("BATTLE_WIN", 1);

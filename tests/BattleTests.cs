@@ -201,4 +201,14 @@ public class BattleTests
 			Rows(p.Step("wait 3", "show BattleResultView")));
 		Assert.Contains("TopbarController/Diamonds/Text: 20\n", p.Step("wait 3", "click Exit", "wait 1", "show"));
 	}
+
+	[Fact]
+	public void APlayerWhoLosesFirstLevelWithAnUnfinishedOneIsNotRewarded()
+	{
+		using Live p = new Live(new GameSession(m_port));
+		ToBattle(p, 2);
+		// The first tile missed: the result opens with everyone at 0 and the others still playing.
+		for (int n = 0; !p.Step("wait 0.25", "show").Contains("BattleResultView [view]"); n++) Assert.True(n < 40, "no result");
+		Assert.Contains("TopbarController/Diamonds/Text: 20\n", p.Step("click Exit", "wait 1", "show"));
+	}
 }
