@@ -80,6 +80,12 @@ public class BattleTests
 			tiles[0].Groups[3].Success ? $"hold {lane} {(y(tiles[1]) - y(tiles[0]) - 0.1f).ToString(CultureInfo.InvariantCulture)}" : "tap " + lane);
 	}
 
+	// Plays on until a missed tile opens the result.
+	static void ToResult(Live p)
+	{
+		for (int n = 0; !p.Step("wait 0.25", "show").Contains("BattleResultView [view]"); n++) Assert.True(n < 40, "no result");
+	}
+
 	// The result's four slots: "name score rank Avatar [Reward]", scores not final in yellow.
 	const string Yellow = " [colour 1 0.92 0.02]";
 	static string Rows(string s)
@@ -158,7 +164,7 @@ public class BattleTests
 		s = p.Step("pause", "show");
 		Assert.Contains("GameplayView [view]", s);
 		Assert.DoesNotContain("IngameMenu", s);
-		for (int n = 0; !p.Step("wait 0.25", "show").Contains("BattleResultView [view]"); n++) Assert.True(n < 40, "no result");
+		ToResult(p);
 		me = Status(m_others[0])["players"][3];
 		Assert.Equal(2, (int)me["score"]);
 		Assert.True((bool)me["finished"]);
@@ -208,7 +214,7 @@ public class BattleTests
 		using Live p = new Live(new GameSession(m_port));
 		ToBattle(p, 2);
 		// The first tile missed: the result opens with everyone at 0 and the others still playing.
-		for (int n = 0; !p.Step("wait 0.25", "show").Contains("BattleResultView [view]"); n++) Assert.True(n < 40, "no result");
+		ToResult(p);
 		Assert.Contains("TopbarController/Diamonds/Text: 20\n", p.Step("click Exit", "wait 1", "show"));
 	}
 }
