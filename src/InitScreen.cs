@@ -21,9 +21,17 @@ public class InitScreen : MonoBehaviour {
             string szLocalPath = AssetBundleManager.GetLocalFilePath(configLink);
             if (File.Exists(szLocalPath))
             {
-                JArray jAllMusics = JArray.Parse(File.ReadAllText(szLocalPath));
-                Main.Instance.LoadScene("MainMenu");
+                try
+                {
+                    JArray jAllMusics = JArray.Parse(File.ReadAllText(szLocalPath));
+                }
+                catch (JsonReaderException)
+                {
+                }
             }
+            // The menus read the bundled catalogue (GameConfigManager.jMusics), so a failed or
+            // unreadable download still opens them.
+            Main.Instance.LoadScene("MainMenu");
         }, true);
     }
     // Update is called once per frame

@@ -54,7 +54,7 @@ public class StartTests
 	}
 
 	[Fact]
-	public void WithoutTheServerTheGameStaysLoading()
+	public void WithoutTheServerTheMenuOpensOnTheBundledCatalogue()
 	{
 		TcpListener probe = new TcpListener(IPAddress.Loopback, 0);
 		probe.Start();
@@ -63,7 +63,7 @@ public class StartTests
 
 		string screen = new GameSession(port).Run("wait 3", "show");
 
-		Assert.Contains("InitScreen/LoadingLayer [view]", screen);
-		Assert.DoesNotContain("MainmenuView", screen);
+		Assert.DoesNotContain("LoadingLayer", screen);
+		Assert.Contains("HomePanel/QuickStart/Name: First Snow\n", screen);
 	}
 }
