@@ -126,8 +126,8 @@ public class MainmenuView : MonoBehaviour
                         {
                             LocalPlayerProfile.Instance.playingClip = clip;
                             loadingLayer.UpdateProcessStep(1, 1);
-                            // The loading layer is destroyed only inside these callbacks, so if no
-                            // candidate can load it stays on screen.
+                            // The loading layer is destroyed inside these callbacks, or below when no
+                            // candidate can load.
                             GameObject.DestroyObject(loadingLayer.gameObject);
                             m_audioSource.clip = LocalPlayerProfile.Instance.playingClip;
                             m_audioSource.Play();
@@ -146,6 +146,10 @@ public class MainmenuView : MonoBehaviour
                             m_audioSource.Play();
                         });
                         break;
+                    }
+                    if (i == selecting.Count - 1)
+                    {
+                        GameObject.DestroyObject(loadingLayer.gameObject);
                     }
                 }
             }

@@ -109,7 +109,7 @@ public class TopbarController : MonoBehaviour
 		// Rounds the animated experience to the nearest whole number for comparison.
 		int n = (int)(m_lastExp + 0.5f);
 		// Experience animates toward the profile value at 60 per second. While it does, the coin
-		// and ruby refresh below is skipped.
+		// and ruby refresh below is skipped; past the last configured level nothing animates.
 		if (m_lastLevel != LocalPlayerProfile.Instance.level || n != LocalPlayerProfile.Instance.exp) {
 			List<UserLevelConfig> userLevelConfigs = GameConfigManager.Instance.userLevelConfigs;
 			if (m_lastLevel >= 0 && m_lastLevel < userLevelConfigs.Count) {
@@ -138,9 +138,8 @@ public class TopbarController : MonoBehaviour
 				}
 
 				m_levelText.text = (m_lastLevel + 1).ToString();
+				return;
 			}
-
-			return;
 		}
 
 		if (m_lastCoin != LocalPlayerProfile.Instance.coin) {

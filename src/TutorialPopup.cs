@@ -63,7 +63,8 @@ public class TutorialPopup : MonoBehaviour
 		m_tapHereImage.enabled = true;
 		m_moreScoreImage.enabled = true;
 		m_perfectImage.enabled = false;
-		// Each reset starts a new looping tween on this object; only a perfect tap cancels them.
+		// Each reset replaces the looping tween on this object; a perfect tap cancels it.
+		LeanTween.cancel(gameObject);
 		LeanTween.value(gameObject, -0.45f, 0.45f, 3.0f).setLoopPingPong().setOnUpdate((float val) => {
 			m_tapHereImage.rectTransform.anchoredPosition = new Vector2(val * (dummyWidth - tapHereWidth), m_tapHereImage.rectTransform.anchoredPosition.y);
 			m_moreScoreImage.rectTransform.anchoredPosition = new Vector2(-val * (dummyWidth - moreScoreWidth), m_moreScoreImage.rectTransform.anchoredPosition.y);

@@ -66,6 +66,12 @@ public class MenuTests
 		// 400 s give two lives and leave 180 - 40 s; the seconds the start takes come off it.
 		Assert.Matches(@"Lives/Cooldown: 02:(20|1\d)\n", screen);
 		Assert.Contains("Controller/Diamonds/Text: 7\n", screen);
+
+		// Past the last level, experience gained there does not hold up the lives.
+		int top = Csv("user_levels").Count;
+		screen = Game(prefs: new { DataInfo = new { m_coin = 3, m_lastRegenCoin = Utils.ToUnixTime(DateTime.UtcNow) - 400, m_level = top, m_exp = 25 } }).Run("wait 2", "show");
+		Assert.Contains("Controller/Level/Text: " + (top + 1) + "\n", screen);
+		Assert.Contains("Controller/Lives/Text: 5\n", screen);
 	}
 
 	[Fact]
