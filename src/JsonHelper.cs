@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using UnityEngine;
@@ -34,7 +35,7 @@ public class JsonHelper
         }
         else
         {
-            szStringVal = node[key].ToString();
+            szStringVal = node[key].ToString(Formatting.None);
         }
 
 
@@ -43,14 +44,14 @@ public class JsonHelper
         int nBegin = 0;
         for (; nBegin < length; nBegin++)
         {
-            if (char.IsDigit(szStringVal[nBegin])) break;
+            if (char.IsDigit(szStringVal[nBegin]) || szStringVal[nBegin] == '-') break;
         }
         if (nBegin >= length) return defaultVal;
 
         if (nBegin > 0) szStringVal = szStringVal.Substring(nBegin);
 
         float val = defaultVal;
-        float.TryParse(szStringVal, out val);
+        if (!float.TryParse(szStringVal, NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out val)) val = defaultVal;
         return val;
     }
 
@@ -87,7 +88,7 @@ public class JsonHelper
         if (nBegin > 0) szStringVal = szStringVal.Substring(nBegin);
 
         int val = defaultVal;
-        int.TryParse(szStringVal, out val);
+        if (!int.TryParse(szStringVal, out val)) val = defaultVal;
         return val;
     }
 
@@ -116,7 +117,7 @@ public class JsonHelper
         if (nBegin > 0) szStringVal = szStringVal.Substring(nBegin);
 
         long val = defaultVal;
-        long.TryParse(szStringVal, out val);
+        if (!long.TryParse(szStringVal, out val)) val = defaultVal;
         return val;
     }
 

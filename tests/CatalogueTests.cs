@@ -1,3 +1,4 @@
+using System.Globalization;
 using System.Linq;
 using Newtonsoft.Json.Linq;
 using Xunit;
@@ -37,6 +38,22 @@ public class CatalogueTests
 		Assert.False(JsonHelper.GetBool(j, "h"));
 		Assert.True(JsonHelper.GetBool(j, "i"));
 		Assert.True(JsonHelper.GetBool(j, "missing", true));
+	}
+
+	[Fact]
+	public void JsonHelperReadsNegativeFloatsWhateverTheLocaleAndKeepsTheDefaultOnUnreadableText()
+	{
+		JObject j = JObject.Parse("{\"a\":\"-0.5\",\"b\":-1.5,\"c\":\"0.25\",\"d\":0.25,\"e\":\"1.2.3\",\"f\":\"-\"}");
+		CultureInfo culture = CultureInfo.CurrentCulture;
+		CultureInfo.CurrentCulture = new CultureInfo("de-DE");
+		try
+		{
+			Assert.Equal(new[] { -0.5f, -1.5f, 0.25f, 0.25f }, new[] { "a", "b", "c", "d" }.Select(k => JsonHelper.GetFloat(j, k)));
+		}
+		finally { CultureInfo.CurrentCulture = culture; }
+		Assert.Equal(7f, JsonHelper.GetFloat(j, "e", 7f));
+		Assert.Equal(7, JsonHelper.GetInt(j, "f", 7));
+		Assert.Equal(7L, JsonHelper.GetLong(j, "e", 7L));
 	}
 
 	[Fact]
