@@ -30,7 +30,7 @@ public class DailyQuest : MonoBehaviour
 
         List<DailyQuestConfig> questConfigList = GameConfigManager.Instance.dailyQuestConfigs;
         DailyQuestConfig doingQuest = LocalPlayerProfile.Instance.GetDoingDailyQuestConfig();
-        string currentWeekday = System.DateTime.UtcNow.DayOfWeek.ToString().ToUpper();
+        string currentWeekday = System.DateTime.UtcNow.DayOfWeek.ToString().ToUpperInvariant();
         int index = 0;
         bool bLock = false;
         bool bAllOpen = true;
@@ -61,7 +61,7 @@ public class DailyQuest : MonoBehaviour
         List<DailyQuestConfig> questConfigList = GameConfigManager.Instance.dailyQuestConfigs;
         DailyQuestConfig doingQuest = LocalPlayerProfile.Instance.GetDoingDailyQuestConfig();
         int index = 0;
-        string currentWeekday = System.DateTime.UtcNow.DayOfWeek.ToString().ToUpper();
+        string currentWeekday = System.DateTime.UtcNow.DayOfWeek.ToString().ToUpperInvariant();
         foreach (DailyQuestConfig questConfig in questConfigList)
         {
             if (questConfig.Group != currentWeekday)

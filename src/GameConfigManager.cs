@@ -108,10 +108,10 @@ public class GameConfigManager : MonoBehaviour
             int nRewardRuby = -1;
             
             int.TryParse(csv.GetValue(i, "Level"), out nLevel);
-            int.TryParse(csv.GetValue(i, "EXPInTotal"), out nEXPInTotal);
-            int.TryParse(csv.GetValue(i, "ExpNeedtoNextLevel"), out nNextEXP);
-            int.TryParse(csv.GetValue(i, "RewardCoin"), out nRewardCoin);
-            int.TryParse(csv.GetValue(i, "RewardRuby"), out nRewardRuby);
+            if (!int.TryParse(csv.GetValue(i, "EXPInTotal"), out nEXPInTotal)) nEXPInTotal = -1;
+            if (!int.TryParse(csv.GetValue(i, "ExpNeedtoNextLevel"), out nNextEXP)) nNextEXP = -1;
+            if (!int.TryParse(csv.GetValue(i, "RewardCoin"), out nRewardCoin)) nRewardCoin = -1;
+            if (!int.TryParse(csv.GetValue(i, "RewardRuby"), out nRewardRuby)) nRewardRuby = -1;
 
             // Loading stops at the first row whose Level differs from its row index. Levels must
             // therefore run 1, 2, 3 and so on in row order, and any rows after a gap are ignored.

@@ -38,8 +38,6 @@ public class HomePanel : MonoBehaviour
         m_jSortedMusics = Utils.SortJMusics(jMusics);
         LoadMusicList();
 
-        m_quickStartMusicNameText.text = JsonHelper.GetString(m_jQuickMusic, "Name", string.Empty);
-
         // Facebook
         FBHelper.LoginSuccessCallback = FBLoginSuccessCallback;
         FBHelper.LoadProfileSuccessCallback = drawFBLoggedUI;
@@ -82,7 +80,7 @@ public class HomePanel : MonoBehaviour
                 nFirstFreshMusicIndex = i;
             }
 
-            if (musicInfoEntry.IsReplay())
+            if (nFirstReplayMusicIndex == -1 && musicInfoEntry.IsReplay())
             {
                 nFirstReplayMusicIndex = i;
             }
@@ -100,7 +98,7 @@ public class HomePanel : MonoBehaviour
         {
             m_jQuickMusic = m_jSortedMusics[0] as JObject;
         }
-        
+        m_quickStartMusicNameText.text = JsonHelper.GetString(m_jQuickMusic, "Name", string.Empty);
     }
     
     public void OnQuickStart()

@@ -33,7 +33,8 @@ public class UIHelper : MonoBehaviour
 	public T New<T>(Transform parentHolder) where T : MonoBehaviour
 	{
 		string prefabName = typeof(T).FullName;
-		GameObject go = Instantiate(Resources.Load(string.Format("prefabs/{0}", prefabName), typeof(GameObject))) as GameObject;
+		Object prefab = Resources.Load(string.Format("prefabs/{0}", prefabName), typeof(GameObject));
+		GameObject go = prefab == null ? null : Instantiate(prefab) as GameObject;
 		if (go == null)
 			return null;
 

@@ -110,9 +110,9 @@ public class MenuTests
 		Assert.Contains("Scene Gameplay", game.Log.ToString());
 		Assert.Contains(fresh["LocaseName"] + ".ogg", game.Log.ToString());
 
-		// Every playable song played: the last replayable one.
+		// Every playable song played: the first replayable one.
 		screen = Game(prefs: Played(free)).Run("wait 2", "show");
-		Assert.Contains("HomePanel/QuickStart/Name: " + free.Last() + "\n", screen);
+		Assert.Contains("HomePanel/QuickStart/Name: " + free.First() + "\n", screen);
 	}
 
 	[Fact]
