@@ -760,7 +760,7 @@ public class LocalPlayerProfile : MonoBehaviour {
 	{
 		var configs = GameConfigManager.Instance.dailyQuestConfigs;
 
-        string curDayOfWeek = DateTime.UtcNow.DayOfWeek.ToString().ToUpper();
+        string curDayOfWeek = DateTime.UtcNow.DayOfWeek.ToString().ToUpperInvariant();
 
 		int curIdx = 0;
 		DailyQuestConfig first = null;
