@@ -48,8 +48,8 @@ public class AdsManager : MonoBehaviour
     public static AdsDisplayType m_iAdsType = AdsDisplayType.UNITY;
 
     /// <summary>
-    /// Guards against starting a second rewarded video; it is cleared only by the ad callbacks, so
-    /// a show that never calls back leaves it set.
+    /// Guards against starting a second rewarded video; it is cleared by the ad callbacks, or at
+    /// once when an interstitial stands in, so a show that never calls back leaves it set.
     /// </summary>
     private bool m_bIsShowingAds = false;
 
@@ -109,6 +109,8 @@ public class AdsManager : MonoBehaviour
         // ironSource is always initialised, whatever m_iAdsType says, because it is the last
         // fallback for rewarded videos and interstitials.
         IronSourceEventHandler.Instance.onRewardAds += Instance_onRewardAds;
+        // A video closed before its reward ends the show too.
+        IronSourceEventHandler.Instance.onRewardAdsClosed += () => m_bIsShowingAds = false;
 
         if (m_iAdsType == AdsDisplayType.UNITY || m_iAdsType == AdsDisplayType.ALL)
         {
@@ -146,9 +148,9 @@ public class AdsManager : MonoBehaviour
         AD_INTERSTITIAL_FREE = LocalPlayerProfile.Instance.AdInterFree;
         AD_SHOW_BANNER = LocalPlayerProfile.Instance.AdShowBanner;
         m_iAdsType = (AdsDisplayType) LocalPlayerProfile.Instance.AdPriority;
-        // The profile stores the last show time as a Windows file time, which FromFileTime turns
-        // into local time; the pacing checks compare against UtcNow.
-        m_lastShowInter = DateTime.FromFileTime(LocalPlayerProfile.Instance.AdInterLastShow);
+        // The profile stores the last show time as a Windows file time, read as UTC like the
+        // UtcNow the pacing checks compare against.
+        m_lastShowInter = DateTime.FromFileTimeUtc(LocalPlayerProfile.Instance.AdInterLastShow);
         Debug.Log("ZENNOREL - INIT AD m_iAdsType = " + m_iAdsType);
     }
 
@@ -238,8 +240,9 @@ public class AdsManager : MonoBehaviour
         {
             Debug.Log("ZENNOREL - SHOW REWARD AD START ALTERNATIVE");
             // Forced, so the pacing rules are skipped; this path never sets a reward result, so
-            // m_bIsShowingAds stays set until another ad callback clears it.
+            // m_bIsShowingAds is cleared here.
             ShowInterstitial(true);
+            m_bIsShowingAds = false;
             if (m_iAdsType == AdsDisplayType.APPLOVIN || m_iAdsType == AdsDisplayType.ALL)
             {
                 // Asks AppLovin for a new rewarded ad so it may be ready next time.

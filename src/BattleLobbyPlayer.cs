@@ -55,9 +55,10 @@ public class BattleLobbyPlayer : MonoBehaviour
             m_avatarImage.enabled = true;
 
             m_nameText.text = name;
-            // The default avatar is set on every call, so a pending or failed download still shows
-            // a picture.
-            m_avatarImage.texture = Resources.Load<Sprite>("sprites/battle-mode/avatar").texture;
+            // The default avatar is set when the URL changes or is empty, so a pending or failed
+            // download still shows a picture and a finished one stays.
+            if (m_avatarUrl != avatar || string.IsNullOrEmpty(avatar))
+                m_avatarImage.texture = Resources.Load<Sprite>("sprites/battle-mode/avatar").texture;
             // A download starts only when the URL differs from the last one passed in.
             if (m_avatarUrl != avatar)
             {

@@ -82,7 +82,8 @@ public class BattleLobbyPopup : MonoBehaviour
             string servAddress = string.Format("{0}/findBattle", GameDefines.API_SERVER);
             GameServerAPI.Instance.PostAPI(servAddress, form, (err, result) =>
             {                
-                OnServerStatusCallback(result);
+                // A failed request closes the lobby with its error, as an unsuccessful answer does.
+                OnServerStatusCallback(string.IsNullOrEmpty(err) ? result : new JObject { { "success", false }, { "error", err } }.ToString());
             });
         }
     }

@@ -59,10 +59,10 @@ public class BattleResultView : MonoBehaviour
 		this.m_mySlot = -1;
 
 		//	active relevant entry slots
-		int[] playerIndexes = new int[jPlayers.Count];
-		int[] rankings = new int[jPlayers.Count];
-		int[] playerScores = new int[jPlayers.Count];
-		bool[] playerFinisheds = new bool[jPlayers.Count];
+		int[] playerIndexes = new int[Mathf.Min(jPlayers.Count, 4)];
+		int[] rankings = new int[playerIndexes.Length];
+		int[] playerScores = new int[playerIndexes.Length];
+		bool[] playerFinisheds = new bool[playerIndexes.Length];
 
 		for (i = 0; i < jPlayers.Count; i++)
 		{
@@ -83,11 +83,11 @@ public class BattleResultView : MonoBehaviour
 
 		//	sort by scores
 		int x, y, tmp;
-		if (jPlayers.Count > 1)
+		if (playerIndexes.Length > 1)
 		{
-			for (x = 0; x < jPlayers.Count - 1; x++)
+			for (x = 0; x < playerIndexes.Length - 1; x++)
 			{
-				for (y = x + 1; y < jPlayers.Count; y++)
+				for (y = x + 1; y < playerIndexes.Length; y++)
 				{
 					// Orders the indexes by descending score by swapping whenever a later entry
 					// scores strictly higher.

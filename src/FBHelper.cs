@@ -231,8 +231,8 @@ public class FBHelper
     /// <param name="imgURL"></param>
     private static IEnumerator LoadImgEnumerator(string imgURL, System.Action<Texture> callback)
     {
-        // Create a download object
-        WWW www = new WWW(imgURL);
+        // Create a download object, disposed when this ends
+        using WWW www = new WWW(imgURL);
         // Wait until the download is done
         yield return www;
         // On error the callback is never invoked, so callers waiting on it get no completion

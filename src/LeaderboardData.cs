@@ -124,10 +124,13 @@ public class LeaderboardData
 
     /// <summary>
     /// The list is kept in descending score order. The return value is the index where the entry
-    /// went. A tie goes before existing equal scores, except at the tail where it is appended.
+    /// went. A tie goes before existing equal scores, except at the tail where it is appended. A
+    /// null entry (the player with no profile loaded) is left out and gives -1.
     /// </summary>
     private int AddEntryToList(List<LeaderboardEntry> pList, LeaderboardEntry pEntry)
     {
+        if (pEntry == null)
+            return -1;
         // Appending fast when the entry is no higher than the last score avoids the scan. This
         // also covers an empty list.
         if (pList.Count == 0 || pEntry.Score <= pList[pList.Count - 1].Score)
@@ -150,10 +153,13 @@ public class LeaderboardData
     }
 
     /// <summary>
-    /// Sorts by level descending, then by score descending within a level.
+    /// Sorts by level descending, then by score descending within a level. A null entry is left
+    /// out.
     /// </summary>
     private int AddEntryToList_Level(List<LeaderboardEntry> pList, LeaderboardEntry pEntry)
     {
+        if (pEntry == null)
+            return -1;
         if (pList.Count == 0 ||
             pEntry.Level < pList[pList.Count-1].Level ||
             (pEntry.Level == pList[pList.Count - 1].Level && pEntry.Score <= pList[pList.Count - 1].Score))
@@ -327,8 +333,7 @@ public class LeaderboardData
             LeaderboardEntry tempEntry = new LeaderboardEntry(item);
             AddEntryToList_Level(m_userList, tempEntry);            
         }
-        // Could be null when the profile is not loaded. The comparison in AddEntryToList_Level
-        // would then throw.
+        // Null when the profile is not loaded; the player's row is then left out.
         AddEntryToList_Level(m_userList, LeaderboardEntry.CreateFromCurrentUser());
         if (m_userList.Count > full_entry)
         {
@@ -350,7 +355,8 @@ public class LeaderboardData
             AddEntryToList(m_userList, tempEntry);
         }
 
-        // The returned index is the player's zero-based position in the full sorted list.
+        // The returned index is the player's zero-based position in the full sorted list, or -1
+        // when the profile is not loaded.
         int rank = AddEntryToList(m_userList, LeaderboardEntry.CreateFromCurrentUser(pMyScore));
         if (m_userList.Count <= full_entry + 1)
         {

@@ -111,6 +111,8 @@ public class LeaderboardFunction
         var url = string.Format("{0}/getGlobalLeaderboard_Song", GameDefines.API_SERVER);
         GameServerAPI.Instance.PostAPI(url, form, (string err, string result) =>
         {
+            // Time runs again first, so an answer that fails to parse can't leave it stopped.
+            Time.timeScale = 1f;
             if (string.IsNullOrEmpty(err))
             {
                 var obj = JObject.Parse(result);
@@ -124,8 +126,6 @@ public class LeaderboardFunction
 
                 }
             }
-
-            Time.timeScale = 1f;
         });
     }
 
@@ -139,6 +139,8 @@ public class LeaderboardFunction
         var url = string.Format("{0}/getGlobalLeaderboard_Gerenal", GameDefines.API_SERVER);
         GameServerAPI.Instance.PostAPI(url, new WWWForm(), (string err, string result) =>
         {
+            // Time runs again first, so an answer that fails to parse can't leave it stopped.
+            Time.timeScale = 1;
             if (string.IsNullOrEmpty(err))
             {
                 var obj = JObject.Parse(result);
@@ -153,8 +155,6 @@ public class LeaderboardFunction
 
                 }
             }
-
-            Time.timeScale = 1;
         });
     }
 
@@ -168,6 +168,8 @@ public class LeaderboardFunction
         var url = string.Format("{0}/testFunction_Jalnolio", GameDefines.API_SERVER);
         GameServerAPI.Instance.PostAPI(url, form, (string err, string result) =>
         {
+            // Time runs again first, so an answer that fails to parse can't leave it stopped.
+            Time.timeScale = 1f;
             if (string.IsNullOrEmpty(err))
             {
                 var obj = JObject.Parse(result);
@@ -183,8 +185,6 @@ public class LeaderboardFunction
 
                 }
             }
-
-            Time.timeScale = 1f;
         });
     }
 
@@ -198,6 +198,8 @@ public class LeaderboardFunction
         var url = string.Format("{0}/getGlobalLeaderboard_Gerenal", GameDefines.API_SERVER);
         GameServerAPI.Instance.PostAPI(url, form, (string err, string result) =>
         {
+            // Time runs again first, so an answer that fails to parse can't leave it stopped.
+            Time.timeScale = 1f;
             if (string.IsNullOrEmpty(err))
             {
                 var obj = JObject.Parse(result);
@@ -212,8 +214,6 @@ public class LeaderboardFunction
 
                 }
             }
-
-            Time.timeScale = 1f;
         });
     }
 
@@ -378,6 +378,8 @@ public class LeaderboardFunction
         var url = string.Format("{0}/getFBLeaderboard_General", GameDefines.API_SERVER);
         GameServerAPI.Instance.PostAPI(url, form, (string err, string result) =>
         {
+            // Time runs again first, so an answer that fails to parse can't leave it stopped.
+            Time.timeScale = 1f;
             if (string.IsNullOrEmpty(err))
             {
                 var obj = JObject.Parse(result);
@@ -392,8 +394,6 @@ public class LeaderboardFunction
 
                 }
             }
-
-            Time.timeScale = 1f;
         });
     }
 
@@ -418,6 +418,8 @@ public class LeaderboardFunction
         var url = string.Format("{0}/getFBLeaderboard_Song", GameDefines.API_SERVER);
         GameServerAPI.Instance.PostAPI(url, form, (string err, string result) =>
         {
+            // Time runs again first, so an answer that fails to parse can't leave it stopped.
+            Time.timeScale = 1;
             if (string.IsNullOrEmpty(err))
             {
                 var obj = JObject.Parse(result);
@@ -431,8 +433,6 @@ public class LeaderboardFunction
 
                 }
             }
-
-            Time.timeScale = 1;
         });
     }
 

@@ -145,6 +145,20 @@ public class BattleTests
 	}
 
 	[Fact]
+	public void AJoinThatFailsClosesTheLobbyWithTheError()
+	{
+		using ServerFixture server = new ServerFixture();
+		using Live p = new Live(new GameSession(server));
+		p.Step("wait 2");
+		// The connection is lost after the sign-in.
+		server.Dispose();
+		string s = p.Step("click Tabs/Mode", "click Battle", "wait 1", "show");
+		Assert.Contains("CommonPopup/Header: ERROR\n", s);
+		Assert.Contains("CommonPopup/Message: Cannot connect to destination host", s);
+		Assert.DoesNotContain("BattleLobbyPopup", s);
+	}
+
+	[Fact]
 	public void ABattleCountsDownWithoutPlayOrHomeAndReportsEachHitAndTheEnd()
 	{
 		using Live p = new Live(new GameSession(m_port));
@@ -216,5 +230,28 @@ public class BattleTests
 		// The first tile missed: the result opens with everyone at 0 and the others still playing.
 		ToResult(p);
 		Assert.Contains("TopbarController/Diamonds/Text: 20\n", p.Step("click Exit", "wait 1", "show"));
+	}
+}
+
+// A lobby slot in-process, its picture read from a file.
+[Collection("engine")]
+public class BattleLobbyPlayerTests
+{
+	[Fact]
+	public void ADownloadedAvatarStaysWhenAPollSendsTheSameUrl()
+	{
+		BattleLobbyPlayer slot = UIHelper.Instance.New<BattleLobbyPlayer>(null);
+		UnityEngine.UI.RawImage avatar = slot.transform.Find("Avatar").GetComponent<UnityEngine.UI.RawImage>();
+		string url = "file://" + Path.Combine(AppContext.BaseDirectory, "Resources/sprites/battle-mode/avatar.png");
+		slot.SetInfo("Alex", url);
+		UnityEngine.Texture first = avatar.texture;
+		UnityEngine.Runtime.Frame();
+		UnityEngine.Runtime.Frame();
+		UnityEngine.Texture picture = avatar.texture;
+		Assert.NotSame(first, picture);
+		slot.SetInfo("Alex", url);
+		Assert.Same(picture, avatar.texture);
+		UnityEngine.Object.Destroy(slot.gameObject);
+		UnityEngine.Runtime.Frame();
 	}
 }

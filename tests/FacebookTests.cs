@@ -226,3 +226,27 @@ public class FacebookScoreTests
 		}
 	}
 }
+
+// The friend boards built in-process from the server's answer.
+[Collection("engine")]
+public class FriendBoardTests
+{
+	[Fact]
+	public void FriendBoardsLoadedBeforeTheProfileLeaveThePlayerOut()
+	{
+		string id = FBProfileData.Instance.ID;
+		FBProfileData.Instance.ID = string.Empty;
+		JObject friends = JObject.Parse("{'f2': {'name': 'Alex Chen', 'level': 6, 'score': 1850}, 'f4': {'name': 'Jordan Lee', 'level': 2, 'score': 640}}");
+		// Pictures already had, so no graph request is made.
+		foreach (string f in new[] { "f2", "f4" }) FBLeaderboardData.addPicture(f, new Texture2D(1, 1));
+		Func<string> names = () => string.Join(", ", LeaderboardData.Instance.UserList.Select(e => e.Name));
+		try
+		{
+			LeaderboardData.Instance.LoadData_General_FB(friends);
+			Assert.Equal("Alex Chen, Jordan Lee", names());
+			LeaderboardData.Instance.LoadData_Song_FB(friends, 1000);
+			Assert.Equal("Alex Chen, Jordan Lee", names());
+		}
+		finally { FBProfileData.Instance.ID = id; }
+	}
+}

@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using System.Text.RegularExpressions;
 using Newtonsoft.Json.Linq;
 using UnityEngine;
@@ -121,6 +122,17 @@ public class ShopTests
 	}
 
 	[Fact]
+	public void TheIntervalSinceTheSavedLastInterstitialHoldsInAnyTimeZone()
+	{
+		// Shown two minutes ago, on a phone nine hours ahead of UTC.
+		GameSession game = Session("{\"AdInterFree\":0,\"AdInterLastShow\":\"" + DateTime.UtcNow.AddMinutes(-2).ToFileTimeUtc() + "\"}");
+		game.Env["TZ"] = "Asia/Tokyo";
+		game.Run("wait 2", "click QuickStart", "wait 1", "click PlayButton", "wait 4", "click Popup/Cancel", "wait 1");
+		Assert.Contains("Scene Result", game.Log.ToString());
+		Assert.Contains("SHOW INTER AD START", game.Log.ToString());
+	}
+
+	[Fact]
 	public void RemoveAdsUnpaidChangesNothing()
 	{
 		GameSession game = Session();
@@ -209,6 +221,47 @@ public class StoreTests
 		Assert.Equal(2, rewards);
 		Assert.Equal(viewed + 2, LocalPlayerProfile.Instance.AdTotalView);
 		Assert.Equal(2, Regex.Matches(log, "UnityAds ad shown: rewardedVideo").Count);
+	}
+
+	[Fact]
+	public void AnIronSourceVideoClosedBeforeItsRewardOrNotReadyLetsTheNextOneShow()
+	{
+		GameObject go = new GameObject("AdsManager");
+		go.SetActive(false);
+		AdsManager ads = go.AddComponent<AdsManager>();
+		ads.InitAds();
+		Runtime.Frame();
+		AdsManager.AdsDisplayType type = AdsManager.m_iAdsType;
+		AdsManager.m_iAdsType = AdsManager.AdsDisplayType.IRONSRC;
+		int rewards = 0;
+		AdsManager.OnRewardAds count = ok => rewards++;
+		ads.onRewardAds += count;
+		// The SDK's reward event and its video's readiness, switched off as a user closing early or no fill would.
+		FieldInfo rewarded = typeof(IronSourceEvents).GetField("onRewardedVideoAdRewardedEvent", BindingFlags.NonPublic | BindingFlags.Static);
+		FieldInfo ready = typeof(IronSource).GetField("m_initialized", BindingFlags.NonPublic | BindingFlags.Instance);
+		object handlers = rewarded.GetValue(null);
+		try
+		{
+			rewarded.SetValue(null, null);
+			ads.ShowRewardedAds();
+			rewarded.SetValue(null, handlers);
+			ads.ShowRewardedAds();
+			Assert.Equal(1, rewards);
+			ready.SetValue(IronSource.Agent, false);
+			ads.ShowRewardedAds();
+			ready.SetValue(IronSource.Agent, true);
+			ads.ShowRewardedAds();
+			Assert.Equal(2, rewards);
+		}
+		finally
+		{
+			rewarded.SetValue(null, handlers);
+			ready.SetValue(IronSource.Agent, true);
+			AdsManager.m_iAdsType = type;
+			ads.onRewardAds -= count;
+			UnityEngine.Object.Destroy(go);
+			Runtime.Frame();
+		}
 	}
 
 	[Fact]

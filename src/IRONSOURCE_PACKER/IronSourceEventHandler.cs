@@ -80,9 +80,8 @@ namespace IRONSOURCE_PACKER {
 
 		void IronSourceEvents_onRewardedVideoAdRewardedEvent(IronSourcePlacement obj) {
 			Debug.Log("DEV - SHOW REWARD AD 3");
-			// Subscribers are optional, so if no one has added a handler, onRewardAds is null and
-			// this call throws when a reward arrives.
-			onRewardAds(obj);
+			// Subscribers are optional, so the reward is passed on only when someone listens.
+			if (onRewardAds != null) onRewardAds(obj);
 		}
 
 		void IronSourceEvents_onRewardedVideoAdEndedEvent() {
@@ -99,6 +98,7 @@ namespace IRONSOURCE_PACKER {
 
 		void RewardedVideoAdClosedEvent() {
 			Debug.Log("DEV - SHOW REWARD AD 4");
+			if (onRewardAdsClosed != null) onRewardAdsClosed();
 		}
 
 		/************* Interstitial AdInfo DELEGATES *************/
