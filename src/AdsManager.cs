@@ -48,8 +48,8 @@ public class AdsManager : MonoBehaviour
     public static AdsDisplayType m_iAdsType = AdsDisplayType.UNITY;
 
     /// <summary>
-    /// Guards against starting a second rewarded video; it is cleared by the ad callbacks, or at
-    /// once when an interstitial stands in, so a show that never calls back leaves it set.
+    /// Guards against starting a second rewarded video; it is cleared by the ad callbacks (at once
+    /// when an interstitial stands in), so a show that never calls back leaves it set.
     /// </summary>
     private bool m_bIsShowingAds = false;
 
@@ -109,7 +109,7 @@ public class AdsManager : MonoBehaviour
         // ironSource is always initialised, whatever m_iAdsType says, because it is the last
         // fallback for rewarded videos and interstitials.
         IronSourceEventHandler.Instance.onRewardAds += Instance_onRewardAds;
-        // A video closed before its reward ends the show too.
+        // Closing the video ends the show, also when it closes before the reward.
         IronSourceEventHandler.Instance.onRewardAdsClosed += () => m_bIsShowingAds = false;
 
         if (m_iAdsType == AdsDisplayType.UNITY || m_iAdsType == AdsDisplayType.ALL)
