@@ -52,7 +52,7 @@ public class LevelGenerate
                             rawData = rawData * 256 + eventData[eventData.Length - 3 + k];
                         }
                         //Tempo = 60 000 000/rapport
-                        int tempo = 60000000 / rawData;
+                        float tempo = 60000000f / rawData;
                         //tempo * 4 = nombre de event dans 60 000 ms
                         //60 000 / (nombre de event dans 60 000 ms * timeDivision) → temps en ms entre deux event→ pour transformer en ms / on divise par par seconde
                         m_ticksPerQuarterNote = 60000f / (tempo * midiFile.timeDivision);
@@ -62,7 +62,7 @@ public class LevelGenerate
                 {
                     MessageMidiEvent mme = (e as MessageMidiEvent);
                     // A note-on with zero velocity also ends a note.
-                    if(mme.type == csmidi.NormalType.NoteOFF || mme.parameter2 == 0)
+                    if(mme.type == csmidi.NormalType.NoteOFF || (mme.type == NormalType.NoteON && mme.parameter2 == 0))
                     {
                         if(tickingNodes.ContainsKey((int)mme.parameter1))
                         {
