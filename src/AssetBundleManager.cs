@@ -296,6 +296,7 @@ public class AssetBundleManager : MonoBehaviour
             // The entry is looked up after the request completes, so nothing touches the
             // dictionary while Update enumerates it and starts this coroutine.
             DownloadItemInfo externalImageInfo = m_cachedDownloadItemInfos[hashName];
+            externalImageInfo.downloading = false;
             if (www.error == null)
             {
                 long ucrc = CRCChecksum.getCRC(www.downloadHandler.data);
