@@ -141,6 +141,8 @@ public class TileEntry : MonoBehaviour
         }
         else
         {
+            // A press outside the tile counts its hold from the press.
+            m_beginOfTapTime = GameplayView.Instance.musicTime;
             if (tapTime > m_time && tapTime < m_time + m_duration)
             {
                 m_tapDuration = (tapTime - m_time + 0.008f);
