@@ -658,7 +658,8 @@ public class GameplayView : MonoBehaviour
     {
         if(m_audioProcessor.audioSource.clip == null)
             return;
-        if(m_bCountdownStart && m_bPausing)
+        // The countdown waits while the pause menu is open.
+        if(m_bCountdownStart && m_bPausing && (m_ingameMenu == null || !m_ingameMenu.gameObject.activeSelf))
         {
             m_battleStartCountdown -= Time.deltaTime;
             if(m_battleStartCountdown <= 0)
@@ -881,7 +882,8 @@ public class GameplayView : MonoBehaviour
             Main.Instance.LoadScene("ResultBattle");
             return;
         }
-        if(!m_bEnded && m_bPausing)
+        // During a countdown play starts when the countdown ends.
+        if(!m_bEnded && m_bPausing && !m_bCountdownStart)
         {
             m_bPausing = false;
             m_audioProcessor.audioSource.Play();
