@@ -69,8 +69,9 @@ public class PlayTests
 		int m_now = 1, m_early = -1;
 		public Touches(List<Tile> tiles, float start = 0) { m_tiles = tiles; m_start = start; Add("click PlayButton"); }
 		int Frame(int i) { return (int)Math.Ceiling((m_tiles[i].Time - (i == m_early ? 0.2f : 0f) - m_start) * 60 + 0.5f); }
-		public Touches Do(string command, int frames, int atTile = -1)
+		public Touches Do(string command, int frames, int atTile = -1, bool early = false)
 		{
+			if (early) m_early = atTile;
 			if (atTile >= 0 && Frame(atTile) > m_now) { Add("wait " + Seconds(Frame(atTile) - m_now)); m_now = Frame(atTile); }
 			Add(command);
 			m_now += frames;
@@ -147,26 +148,37 @@ public class PlayTests
 		List<Tile> tiles = Tiles(play.Step("wait 2", "click QuickStart", "wait 1", "show Lanes"));
 		Assert.Equal(Notes("Resources/initpack/first_snow_mid.bytes"), tiles.Select(t => Math.Round(t.Time, 2)));
 
-		// Perfect, perfect, early (Great), perfect up to tile k, then a tap in a lane with no tile due.
+		// Perfect up to tile 3, early (Great: long, held 0.25 s), perfect up to tile k, then a tap in a lane with no tile due.
 		int k = 8, n = tiles.Count, wrong = Enumerable.Range(0, 4).First(l => l != tiles[k].Lane && l != tiles[k - 1].Lane);
-		string[] s = Screens(play.Step(Cat(new Touches(tiles).Hit(0, 2).Do("show", 1).Hit(2, 3, early: 2).Do("show", 1).Hit(3, k).Do("tap " + wrong, 2, k).Do("show Lanes", 1), new[] { "wait 2.5", "show" })));
-		Has(s[1], "Combo: COMBO x2\n", "Perfect: Perfect: 2\n", "Score: 4\n");
-		Has(s[2], "Great: Great: 1\n", "Score: 5\n");
-		string ghost = Regex.Match(s[3], $@"GhostTile_{wrong}/Tile (@.*)\n").Groups[1].Value;
-		Has(s[3], $"Lane{tiles[k].Lane}/TileEntry/Tile {ghost}\n");
+		Assert.True(tiles[3].Long);
+		string[] s = Screens(play.Step(Cat(new Touches(tiles).Hit(0, 3).Do("show", 1).Do($"hold {tiles[3].Lane} 0.25", 16, 3, early: true).Do("show", 1).Do("show Lanes", 1)
+			.Hit(4, k).Do("tap " + wrong, 2, k).Do("show Lanes", 1), new[] { "wait 2.5", "show" })));
+		Has(s[1], "Combo: COMBO x3\n", "Perfect: Perfect: 3\n", "Score: 6\n");
+		Has(s[2], "Great: Great: 1\n", "Score: 7\n");
+		// The hold's fill reaches as far as it was held (960 px a second).
+		Assert.InRange(float.Parse(Regex.Match(s[3], @"TapMask/Top @\(0, ([\d.]+)\)").Groups[1].Value, Inv), 200, 260);
+		string ghost = Regex.Match(s[4], $@"GhostTile_{wrong}/Tile (@.*)\n").Groups[1].Value;
+		Has(s[4], $"Lane{tiles[k].Lane}/TileEntry/Tile {ghost}\n");
 		// Stars at 30, 60, 90 % of twice the tile count: the popup tells what the next needs.
-		Has(s[4], $"Message: Only <color=red>{(int)(n * 2 * 0.3f) - (2 * k - 1)}</color> for", "Ok/Cost: x 2\n");
+		Has(s[5], $"Message: Only <color=red>{(int)(n * 2 * 0.3f) - (2 * k - 1)}</color> for", "Ok/Cost: x 2\n");
 
 		// Going on starts 2 s before the tile; after the last one the song loops faster after a countdown.
 		s = Screens(play.Step(Cat(new[] { "click RespawnPopup/Popup/Ok" }, new Touches(tiles, tiles[k].Time - 2).Do("show", 1).Hit(k, n))));
 		Has(s[1], $"Time: 00:{Math.Floor((tiles[k].Time - 2 + 1 / 60f) * 100) / 100:00.00}\n");
 		List<string> loop = new List<string>();
 		do loop.Add(play.Step("wait 0.25", "show GameplayView"));
-		while (loop.Count < 30 && (loop.Last().Contains("Countdown") || !loop.Any(c => c.Contains("Countdown"))));
+		while (loop.Count < 30 && !loop.Last().Contains("Countdown"));
+		Func<string, float> time = c => float.Parse(Regex.Match(c, @"Time.*: 00:([\d.]+)").Groups[1].Value, Inv);
+		// The pause menu holds the countdown; Resume lets it run on.
+		string paused = play.Step("click Pause", "wait 4", "show GameplayView");
+		Has(paused, "Countdown @(0, 0): 3");
+		Assert.Equal(time(loop.Last()), time(paused));
+		play.Step("click IngameMenu/Resume");
+		do loop.Add(play.Step("wait 0.25", "show GameplayView"));
+		while (loop.Count < 30 && loop.Last().Contains("Countdown"));
 		Assert.Contains(loop, c => c.Contains("/Warning @") && c.Contains("Countdown @(0, 0): 3"));
 		Assert.Contains(loop, c => c.Contains("Countdown @(0, 0): 1"));
 		Has(loop.Last(), $"Score @(0, 0): {2 * n - 1}\n");
-		Func<string, float> time = c => float.Parse(Regex.Match(c, @"Time.*: 00:([\d.]+)").Groups[1].Value, Inv);
 		// 32 frames (a show, the step's end, 0.5 s) at pitch 1.25.
 		Assert.InRange(time(play.Step("wait 0.5", "show")) - time(loop.Last()), 0.64f, 0.69f);
 
@@ -238,5 +250,26 @@ public class PlayTests
 			int quest = quests.FindIndex(r => r[3] == kind);
 			Has(PlayTwice(Session(m_port, quest: quest), m_port)[5], $"DailyQuest/Progress/Text: {Math.Min(progress, int.Parse(quests[quest][4]))}/");
 		}
+	}
+}
+
+// The download manager in-process through the engine stand-in, on files from disk.
+[Collection("engine")]
+public class DownloadTests
+{
+	[Fact]
+	public void AFileAskedForAgainWithAnotherCrcAfterItsDownloadEndedIsFetchedAgain()
+	{
+		// A missing file: its download ends (failed); the same local file is then asked for under
+		// its lower-case name with a checksum.
+		string url = "file://" + Path.Combine(Path.GetTempPath(), "Missing.mid");
+		int done = 0;
+		AssetBundleManager.Instance.DownloadFile(url, 0, () => done++);
+		for (int i = 0; i < 10; i++) UnityEngine.Runtime.Frame();
+		AssetBundleManager.Instance.DownloadFile(url.ToLower(), 1, () => done++);
+		for (int i = 0; i < 10; i++) UnityEngine.Runtime.Frame();
+		UnityEngine.Object.Destroy(AssetBundleManager.Instance.gameObject);
+		UnityEngine.Runtime.Frame();
+		Assert.Equal(2, done);
 	}
 }
