@@ -62,7 +62,7 @@ public class LevelGenerate
                 {
                     MessageMidiEvent mme = (e as MessageMidiEvent);
                     // A note-on with zero velocity also ends a note.
-                    if(mme.type == csmidi.NormalType.NoteOFF || (mme.type == NormalType.NoteON && mme.parameter2 == 0))
+                    if(mme.type == csmidi.NormalType.NoteOFF || (mme.type == csmidi.NormalType.NoteON && mme.parameter2 == 0))
                     {
                         if(tickingNodes.ContainsKey((int)mme.parameter1))
                         {
