@@ -243,7 +243,7 @@ public class FBHelper
             yield break;
         }
 
-        callback((Texture)www.texture);
+        callback(www.texture);
     }
     #endregion
 

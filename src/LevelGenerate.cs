@@ -30,7 +30,7 @@ public class LevelGenerate
         Dictionary<int, MidiNode> tickingNodes = new Dictionary<int, MidiNode>();
 
         m_ticksPerQuarterNote = 0;
-        for(int i = 0; i < (int)(midiFile.midiTracks.Count); i++)
+        for(int i = 0; i < midiFile.midiTracks.Count; i++)
         {
             MidiTrack track = midiFile.midiTracks[i];
             for(int j = 0; j < track.midiEvents.Count; j++)
@@ -39,10 +39,10 @@ public class LevelGenerate
                 // Only the last tempo event read is kept, and it applies to the whole song.
                 if(e.GetType() == typeof(csmidi.MetaMidiEvent))
                 {
-                    csmidi.MetaMidiEvent meme = ((MetaMidiEvent)e);
+                    csmidi.MetaMidiEvent meme = (MetaMidiEvent)e;
                     if(meme.getMetaType() == csmidi.MetaType.TempoSetting)
                     {
-                        byte[] eventData = ((MetaMidiEvent)e).getEventData();
+                        byte[] eventData = meme.getEventData();
                         int rawData = 0;
                         //récupère le byte du mp
                         for(int k = 0; k < 3; k++)
@@ -60,22 +60,22 @@ public class LevelGenerate
                 }
                 else if(e.GetType() == typeof(MessageMidiEvent))
                 {
-                    MessageMidiEvent mme = (e as MessageMidiEvent);
+                    MessageMidiEvent mme = e as MessageMidiEvent;
                     // A note-on with zero velocity also ends a note.
                     if(mme.type == csmidi.NormalType.NoteOFF || (mme.type == csmidi.NormalType.NoteON && mme.parameter2 == 0))
                     {
-                        if(tickingNodes.ContainsKey((int)mme.parameter1))
+                        if(tickingNodes.ContainsKey(mme.parameter1))
                         {
-                            MidiNode midiNode = tickingNodes[(int)mme.parameter1];
+                            MidiNode midiNode = tickingNodes[mme.parameter1];
                             midiNode.duration = mme.absoluteTicks - midiNode.tick;
-                            tickingNodes.Remove((int)mme.parameter1);
+                            tickingNodes.Remove(mme.parameter1);
                         }
                     }
                     else if(mme.type == NormalType.NoteON)
                     {
                         // A repeated note-on for a pitch still held is ignored, so the first start
                         // is kept.
-                        if(tickingNodes.ContainsKey((int)mme.parameter1))
+                        if(tickingNodes.ContainsKey(mme.parameter1))
                         {
                             continue;
                         }
