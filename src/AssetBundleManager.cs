@@ -184,17 +184,16 @@ public class AssetBundleManager : MonoBehaviour
     /// </summary>
     public static void SaveFile(string fileName, byte[] bytes)
     {
-        string path = fileName;
-        string foldName = Path.GetDirectoryName(path);
+        string foldName = Path.GetDirectoryName(fileName);
         if (!Directory.Exists(foldName))
         {
             Directory.CreateDirectory(foldName);
         }
-        else if (File.Exists(path))
+        else if (File.Exists(fileName))
         {
-            File.Delete(path);
+            File.Delete(fileName);
         }
-        File.WriteAllBytes(path, bytes);
+        File.WriteAllBytes(fileName, bytes);
     }
 
     public bool IsDownloadedFile(string url)
@@ -285,7 +284,7 @@ public class AssetBundleManager : MonoBehaviour
 
         // The random query only makes the request differ from earlier ones; the local path still
         // comes from the bare url.
-        string ranVersionUrl = url + "?v=" + (UnityEngine.Random.Range(1, 99999)).ToString();
+        string ranVersionUrl = url + "?v=" + UnityEngine.Random.Range(1, 99999).ToString();
 
         using (UnityWebRequest www = UnityWebRequest.Get(ranVersionUrl))
         {

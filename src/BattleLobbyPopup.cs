@@ -160,7 +160,7 @@ public class BattleLobbyPopup : MonoBehaviour
                     // The countdown runs from the last join. Example: 3 players, last join 4 s
                     // ago, gives 10 - 4 = 6 s left. It is recomputed on every response and depends
                     // on the device clock matching server time.
-                    m_startDelay = delayStart - (Utils.ToUnixTime(System.DateTime.UtcNow) - lastPlayerJoinTime);
+                    m_startDelay = delayStart - (localTimestamp - lastPlayerJoinTime);
                     
                     if (bStarted)
                     {

@@ -60,7 +60,6 @@ public class DailyQuest : MonoBehaviour
     {
         List<DailyQuestConfig> questConfigList = GameConfigManager.Instance.dailyQuestConfigs;
         DailyQuestConfig doingQuest = LocalPlayerProfile.Instance.GetDoingDailyQuestConfig();
-        int index = 0;
         string currentWeekday = System.DateTime.UtcNow.DayOfWeek.ToString().ToUpperInvariant();
         foreach (DailyQuestConfig questConfig in questConfigList)
         {
@@ -76,7 +75,6 @@ public class DailyQuest : MonoBehaviour
                 Show();
                 break;
             }
-            ++index;
         }
     }
 

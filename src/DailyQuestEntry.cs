@@ -119,8 +119,7 @@ public class DailyQuestEntry : MonoBehaviour
         m_rewardExpText.text = string.Format("+{0} Exp", questConfig.EXPReward);
         m_rewardRubyText.text = string.Format("+{0} Ruby", questConfig.RubyReward);
 
-        int progress = 0;
-        progress = LocalPlayerProfile.Instance.dailyQuestProcess.m_doingQuestProcess;
+        int progress = LocalPlayerProfile.Instance.dailyQuestProcess.m_doingQuestProcess;
 
         if (progress > iTimes)
             progress = iTimes;

@@ -445,8 +445,6 @@ public class FBHelper
                 // throwing.
                 FBFriendList.Instance.Add(entry["id"].ToString(), entry["name"].ToString());
             }
-            List<string> friendIDKeys = FBFriendList.Instance.GetIDList();
-
         }
     }
     #endregion

@@ -538,9 +538,8 @@ public class GameplayView : MonoBehaviour
         RectTransform rectTransform = m_mainCanvas.transform as RectTransform;
         Vector2 localPos;
         RectTransformUtility.ScreenPointToLocalPointInRectangle(rectTransform, toughPos, m_mainCanvas.worldCamera, out localPos);
-        float localX = localPos.x;
         // Splits the canvas width into four equal lanes from the left edge.
-        int lane = (int)((localX + rectTransform.rect.width / 2) / (rectTransform.rect.width / 4));
+        int lane = (int)((localPos.x + rectTransform.rect.width / 2) / (rectTransform.rect.width / 4));
         TileEntry tile = GetNextTile(lane);
         if(tile == null)
         {
@@ -579,7 +578,7 @@ public class GameplayView : MonoBehaviour
 
         // The touch height is turned into a time shift at 960 units per second, counted from 250
         // units above the canvas bottom.
-        float offset = (localPos.y + (rectTransform.rect.height / 2f - 250f)) * 1f / 960f;
+        float offset = (localPos.y + (rectTransform.rect.height / 2f - 250f)) / 960f;
         tile.OnTapDown(m_audioProcessor.audioSource.time + offset);
     }
 

@@ -68,9 +68,6 @@ public class HomePanel : MonoBehaviour
         for (int i = 0; i < m_jSortedMusics.Count; i++)
         {
             JObject jMusicConfig = m_jSortedMusics[i] as JObject;
-            int nLevelUnblock = JsonHelper.GetInt(jMusicConfig, "LevelUnlock", -1);
-            int nRuby = JsonHelper.GetInt(jMusicConfig, "PriceRuby", -1);
-            string szName = JsonHelper.GetString(jMusicConfig, "Name");
             MusicInfoEntry musicInfoEntry = m_musicEntryPools.New<MusicInfoEntry>(m_musicEntryHolder);
             musicInfoEntry.SetInfo(index, jMusicConfig);
             index++;

@@ -25,8 +25,7 @@ public class Main : MonoBehaviour
 
     public void LoadScene(string sceneName, Action cb = null)
     {
-        LoadingLayer loadingLayer;
-        loadingLayer = UIHelper.Instance.New<LoadingLayer>(transform);
+        LoadingLayer loadingLayer = UIHelper.Instance.New<LoadingLayer>(transform);
         loadingLayer.Show();
 
         this.StartCoroutine(this.LoadAsyncScene(sceneName, loadingLayer, cb));

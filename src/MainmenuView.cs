@@ -77,12 +77,7 @@ public class MainmenuView : MonoBehaviour
                 int levelUnlock = JsonHelper.GetInt(jMusic, "LevelUnlock", -1);
                 int priceRuby = JsonHelper.GetInt(jMusic, "PriceRuby", -1);
                 string name = JsonHelper.GetString(jMusic, "Name", String.Empty);
-                int stars = 0;
                 PlayHistory ph = LocalPlayerProfile.Instance.GetPlayHistory(name);
-                if (ph != null)
-                {
-                    stars = ph.m_star;
-                }
                 // A song counts as unlocked one level early: at level 4, LevelUnlock 5 passes and
                 // 6 is skipped.
                 if (levelUnlock > 0 && levelUnlock > LocalPlayerProfile.Instance.level + 1)
@@ -296,8 +291,7 @@ public class MainmenuView : MonoBehaviour
 			// consumed once.
 			if(LocalPlayerProfile.Instance.autoPlayJMusic != null)
 			{
-				JObject j = LocalPlayerProfile.Instance.autoPlayJMusic;
-				OnSelectedMusic(j);
+				OnSelectedMusic(LocalPlayerProfile.Instance.autoPlayJMusic);
 				LocalPlayerProfile.Instance.autoPlayJMusic = null;
 			}
 			

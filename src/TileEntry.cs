@@ -78,8 +78,7 @@ public class TileEntry : MonoBehaviour
         m_bTapping = false;
         m_image.color = Color.black;
         this.m_bIsPerfect = false;
-        Vector2 vA = new Vector2(this.rectTransform.anchoredPosition.x, 150 * 6.4F * (this.m_time - GameplayView.Instance.musicTime));
-        m_image.rectTransform.anchoredPosition = vA;
+        m_image.rectTransform.anchoredPosition = new Vector2(this.rectTransform.anchoredPosition.x, 150 * 6.4F * (this.m_time - GameplayView.Instance.musicTime));
     }
 
     public void HighLight()
@@ -95,11 +94,10 @@ public class TileEntry : MonoBehaviour
         this.m_time = time;
         this.m_lane = lane;
 
-        var fHeight = duration;
-        this.m_duration = fHeight;
-        this.m_height = fHeight;
+        this.m_duration = duration;
+        this.m_height = duration;
 
-        m_image.rectTransform.sizeDelta = new Vector2(m_image.rectTransform.sizeDelta.x, 150 * 6.4F * fHeight);
+        m_image.rectTransform.sizeDelta = new Vector2(m_image.rectTransform.sizeDelta.x, 150 * 6.4F * duration);
 
         this.rectTransform.anchoredPosition = new Vector2(this.rectTransform.anchoredPosition.x, 150 * 6.4F * this.time );
 
@@ -171,7 +169,6 @@ public class TileEntry : MonoBehaviour
             if (m_bIsPerfect && (!m_bLongNode || m_tapDuration > m_duration * 0.7f))
             {
                 GameplayView.Instance.IncStatictise(2);
-                var nCombo = GameplayView.Instance.perfectCombo;
                 DamageHintMgr.Instance.AddDamageInfo("PERFECT", vPos, DamageInfo.DamageType.Crit);
             }
             else
@@ -228,7 +225,6 @@ public class TileEntry : MonoBehaviour
                 gameObject.SetActive(false);
             }
         }
-        Vector2 vA = new Vector2(this.rectTransform.anchoredPosition.x, 150 * 6.4F * (this.m_time - GameplayView.Instance.musicTime));
-        m_image.rectTransform.anchoredPosition = vA;
+        m_image.rectTransform.anchoredPosition = new Vector2(this.rectTransform.anchoredPosition.x, 150 * 6.4F * (this.m_time - GameplayView.Instance.musicTime));
     }
 }
