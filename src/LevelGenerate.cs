@@ -15,7 +15,7 @@ public class LevelGenerate
         public float duration;
     }
 
-    public float m_ticksPerQuarterNote;
+    public float m_msPerTick;
     public List<MidiNode> m_midiNodes = new List<MidiNode>();
 
     public LevelGenerate()
@@ -29,7 +29,7 @@ public class LevelGenerate
 
         Dictionary<int, MidiNode> tickingNodes = new Dictionary<int, MidiNode>();
 
-        m_ticksPerQuarterNote = 0;
+        m_msPerTick = 0;
         for(int i = 0; i < midiFile.midiTracks.Count; i++)
         {
             MidiTrack track = midiFile.midiTracks[i];
@@ -39,10 +39,10 @@ public class LevelGenerate
                 // Only the last tempo event read is kept, and it applies to the whole song.
                 if(e.GetType() == typeof(csmidi.MetaMidiEvent))
                 {
-                    csmidi.MetaMidiEvent meme = (MetaMidiEvent)e;
-                    if(meme.getMetaType() == csmidi.MetaType.TempoSetting)
+                    csmidi.MetaMidiEvent metaEvent = (MetaMidiEvent)e;
+                    if(metaEvent.getMetaType() == csmidi.MetaType.TempoSetting)
                     {
-                        byte[] eventData = meme.getEventData();
+                        byte[] eventData = metaEvent.getEventData();
                         int rawData = 0;
                         //récupère le byte du mp
                         for(int k = 0; k < 3; k++)
@@ -55,33 +55,33 @@ public class LevelGenerate
                         float tempo = 60000000f / rawData;
                         //tempo * 4 = nombre de event dans 60 000 ms
                         //60 000 / (nombre de event dans 60 000 ms * timeDivision) → temps en ms entre deux event→ pour transformer en ms / on divise par par seconde
-                        m_ticksPerQuarterNote = 60000f / (tempo * midiFile.timeDivision);
+                        m_msPerTick = 60000f / (tempo * midiFile.timeDivision);
                     }
                 }
                 else if(e.GetType() == typeof(MessageMidiEvent))
                 {
-                    MessageMidiEvent mme = e as MessageMidiEvent;
+                    MessageMidiEvent messageEvent = e as MessageMidiEvent;
                     // A note-on with zero velocity also ends a note.
-                    if(mme.type == csmidi.NormalType.NoteOFF || (mme.type == csmidi.NormalType.NoteON && mme.parameter2 == 0))
+                    if(messageEvent.type == csmidi.NormalType.NoteOFF || (messageEvent.type == csmidi.NormalType.NoteON && messageEvent.parameter2 == 0))
                     {
-                        if(tickingNodes.ContainsKey(mme.parameter1))
+                        if(tickingNodes.ContainsKey(messageEvent.parameter1))
                         {
-                            MidiNode midiNode = tickingNodes[mme.parameter1];
-                            midiNode.duration = mme.absoluteTicks - midiNode.tick;
-                            tickingNodes.Remove(mme.parameter1);
+                            MidiNode midiNode = tickingNodes[messageEvent.parameter1];
+                            midiNode.duration = messageEvent.absoluteTicks - midiNode.tick;
+                            tickingNodes.Remove(messageEvent.parameter1);
                         }
                     }
-                    else if(mme.type == NormalType.NoteON)
+                    else if(messageEvent.type == NormalType.NoteON)
                     {
                         // A repeated note-on for a pitch still held is ignored, so the first start
                         // is kept.
-                        if(tickingNodes.ContainsKey(mme.parameter1))
+                        if(tickingNodes.ContainsKey(messageEvent.parameter1))
                         {
                             continue;
                         }
                         MidiNode midiNode = new MidiNode();
-                        midiNode.n = mme.parameter1;
-                        midiNode.tick = mme.absoluteTicks;
+                        midiNode.n = messageEvent.parameter1;
+                        midiNode.tick = messageEvent.absoluteTicks;
                         tickingNodes.Add(midiNode.n, midiNode);
                         m_midiNodes.Add(midiNode);
                     }
@@ -97,7 +97,7 @@ public class LevelGenerate
         {
             MidiNode node = m_midiNodes[i];
             // With the tempo factor in ms per tick, tick 960 at 0.5 gives 0.48 s.
-            float totalTime = node.tick * m_ticksPerQuarterNote / 1000f;
+            float totalTime = node.tick * m_msPerTick / 1000f;
             //tính toán time cho 3 phần phải tách biết 
             float[] portions = new float[3];
             portions[0] = totalTime;
@@ -125,7 +125,7 @@ public class LevelGenerate
 
             node.time = totalTime;
             // Length uses only the speed of the section where the note starts.
-            node.duration = node.duration * m_ticksPerQuarterNote / (1000f * totalUnit);
+            node.duration = node.duration * m_msPerTick / (1000f * totalUnit);
         }
     }
 }
