@@ -266,9 +266,9 @@ public class AssetBundleManager : MonoBehaviour
     /// </summary>
     IEnumerator WaitFinish(string url, Action cb)
     {
-        string hashName = GetLocalFilePath(url);
-        DownloadItemInfo externalImageInfo = m_cachedDownloadItemInfos[hashName];
-        while (!externalImageInfo.cached)
+        string fileName = GetLocalFilePath(url);
+        DownloadItemInfo downloadItem = m_cachedDownloadItemInfos[fileName];
+        while (!downloadItem.cached)
         {
             yield return new WaitForSeconds(0.01f);
         }
@@ -280,7 +280,7 @@ public class AssetBundleManager : MonoBehaviour
 
     IEnumerator IDownloadFile(string url)
     {
-        string hashName = GetLocalFilePath(url);
+        string fileName = GetLocalFilePath(url);
 
         // The random query only makes the request differ from earlier ones; the local path still
         // comes from the bare url.
@@ -294,31 +294,31 @@ public class AssetBundleManager : MonoBehaviour
 
             // The entry is looked up after the request completes, so nothing touches the
             // dictionary while Update enumerates it and starts this coroutine.
-            DownloadItemInfo externalImageInfo = m_cachedDownloadItemInfos[hashName];
-            externalImageInfo.downloading = false;
+            DownloadItemInfo downloadItem = m_cachedDownloadItemInfos[fileName];
+            downloadItem.downloading = false;
             if (www.error == null)
             {
                 long ucrc = CRCChecksum.getCRC(www.downloadHandler.data);
                 // On a mismatch nothing is saved, but the entry is marked finished so waiters
                 // resume.
-                if (externalImageInfo.crc != 0 && externalImageInfo.crc != ucrc)
+                if (downloadItem.crc != 0 && downloadItem.crc != ucrc)
                 {
-                    Debug.LogFormat("DownloadFile error crc not match {0}: {1} != {2}!!!", url, externalImageInfo.crc, ucrc);
-                    externalImageInfo.cached = true;
+                    Debug.LogFormat("DownloadFile error crc not match {0}: {1} != {2}!!!", url, downloadItem.crc, ucrc);
+                    downloadItem.cached = true;
                     if (!m_tempFailedList.Contains(url))
                         m_tempFailedList.Add(url);
                 }
                 else
                 {
-                    SaveFile(hashName, www.downloadHandler.data);
-                    externalImageInfo.cached = true;
+                    SaveFile(fileName, www.downloadHandler.data);
+                    downloadItem.cached = true;
                 }
 
             }
             else
             {
                 Debug.LogFormat("DownloadFile error {0}:{1}!!!", www.responseCode, url);
-                externalImageInfo.cached = true;
+                downloadItem.cached = true;
                 if (!m_tempFailedList.Contains(url))
                     m_tempFailedList.Add(url);
             }

@@ -64,8 +64,8 @@ public class FBLeaderboard : MonoBehaviour
         for(int i = 0; i < m_entryHolder.Length; i++)
         {
             //button effect
-            Image chossebutton = m_buttonList[i].transform.Find("Image").GetComponent<Image>();
-            chossebutton.enabled = (i == num);
+            Image buttonImage = m_buttonList[i].transform.Find("Image").GetComponent<Image>();
+            buttonImage.enabled = (i == num);
 
             //entry window
             Transform scrollview = m_entryHolder[i].parent.parent;

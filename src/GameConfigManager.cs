@@ -169,14 +169,14 @@ public class GameConfigManager : MonoBehaviour
                 int nParamValue = -1;
                 int nRubyReward = -1;
                 int nEXPReward = -1;
-                int pLevelUnlock = -1;
+                int nLevelUnlock = -1;
 
                 int.TryParse(csv.GetValue(i, "ID"), out nID);
                 int.TryParse(csv.GetValue(i, "Description"), out nDescription);
                 int.TryParse(csv.GetValue(i, "ParamValue"), out nParamValue);
                 int.TryParse(csv.GetValue(i, "RubyReward"), out nRubyReward);
                 int.TryParse(csv.GetValue(i, "EXPReward"), out nEXPReward);
-                int.TryParse(csv.GetValue(i, "levelUnlock"), out pLevelUnlock);
+                int.TryParse(csv.GetValue(i, "levelUnlock"), out nLevelUnlock);
 
                 string sParamKey = csv.GetValue(i, "ParamKey");
                 // Rows with this key are dropped, so a group can contribute fewer than 5 quests.
@@ -195,7 +195,7 @@ public class GameConfigManager : MonoBehaviour
                 dailyQuestConfig.ShowType = csv.GetValue(i, "ShowType");
                 dailyQuestConfig.RubyReward = nRubyReward;
                 dailyQuestConfig.EXPReward = nEXPReward;
-                dailyQuestConfig.levelUnlock = pLevelUnlock;
+                dailyQuestConfig.levelUnlock = nLevelUnlock;
 
                 m_dailyQuestConfigs.Add(dailyQuestConfig);
             }

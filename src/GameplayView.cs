@@ -121,7 +121,7 @@ public class GameplayView : MonoBehaviour
             LocalPlayerProfile.Instance.playingJMusic = jMusic;
         }
 
-        JArray jSongTrackCLips = jMusic["SongTrackClip"] as JArray;
+        JArray jSongTrackClips = jMusic["SongTrackClip"] as JArray;
         JArray jSongTrackSpeeds = jMusic["SongTrackSpeed"] as JArray;
         m_speedIncreaseAfterOneLoop = JsonHelper.GetFloat(jMusic, "SpeedIncreaseAfterOneLoop", 0.25f);//0.25f
 
@@ -131,7 +131,7 @@ public class GameplayView : MonoBehaviour
         // entries throws here.
         for(int i = 0; i < 3; ++i)
         {
-            m_songTrackClip[i] = (float)jSongTrackCLips[i];
+            m_songTrackClip[i] = (float)jSongTrackClips[i];
             songTrackSpeed[i] = (float)jSongTrackSpeeds[i];
         }
 
@@ -489,8 +489,8 @@ public class GameplayView : MonoBehaviour
     /// </summary>
     TileEntry GetNextTile(int lane)
     {
-        int testIdx = -1;
-        int descIdx = -1;
+        int firstIdx = -1;
+        int laneIdx = -1;
         for(int i = 0; i < m_activeTiles.Count; i++)
         {
             if(!m_activeTiles[i].gameObject.activeSelf)
@@ -500,44 +500,44 @@ public class GameplayView : MonoBehaviour
             if(m_activeTiles[i].time + m_activeTiles[i].height < m_musicTime)
                 continue;
 
-            if(testIdx == -1 || m_activeTiles[testIdx].time > m_activeTiles[i].time)
+            if(firstIdx == -1 || m_activeTiles[firstIdx].time > m_activeTiles[i].time)
             {
-                testIdx = i;
+                firstIdx = i;
             }
             if(m_activeTiles[i].GetLane() == lane)
             {
-                if(descIdx == -1 || m_activeTiles[descIdx].time > m_activeTiles[i].time)
+                if(laneIdx == -1 || m_activeTiles[laneIdx].time > m_activeTiles[i].time)
                 {
-                    descIdx = i;
+                    laneIdx = i;
                 }
             }
         }
         if(lane == -1)
         {
-            if(testIdx == -1)
+            if(firstIdx == -1)
                 return null;
-            return m_activeTiles[testIdx];
+            return m_activeTiles[firstIdx];
         }
 
-        if(descIdx == -1)
+        if(laneIdx == -1)
             return null;
-        if(descIdx != testIdx)
+        if(laneIdx != firstIdx)
         {
-            if(Mathf.Abs(m_activeTiles[descIdx].time - m_activeTiles[testIdx].time) < 0.01f)
-                return m_activeTiles[descIdx];
+            if(Mathf.Abs(m_activeTiles[laneIdx].time - m_activeTiles[firstIdx].time) < 0.01f)
+                return m_activeTiles[laneIdx];
             return null;
         }
         else
         {
-            return m_activeTiles[testIdx];
+            return m_activeTiles[firstIdx];
         }
     }
 
-    public void OnTapDown(int touchId, Vector2 toughPos)
+    public void OnTapDown(int touchId, Vector2 touchPos)
     {
         RectTransform rectTransform = m_mainCanvas.transform as RectTransform;
         Vector2 localPos;
-        RectTransformUtility.ScreenPointToLocalPointInRectangle(rectTransform, toughPos, m_mainCanvas.worldCamera, out localPos);
+        RectTransformUtility.ScreenPointToLocalPointInRectangle(rectTransform, touchPos, m_mainCanvas.worldCamera, out localPos);
         // Splits the canvas width into four equal lanes from the left edge.
         int lane = (int)((localPos.x + rectTransform.rect.width / 2) / (rectTransform.rect.width / 4));
         TileEntry tile = GetNextTile(lane);
@@ -674,11 +674,11 @@ public class GameplayView : MonoBehaviour
         //Delay effect
         if(m_bEnded && m_endDelay < 1f)
         {
-            float detaDelay = Time.deltaTime * 0.5f;
-            m_endDelay += detaDelay;
+            float deltaDelay = Time.deltaTime * 0.5f;
+            m_endDelay += deltaDelay;
             if(m_endDelay > 0.3f)
             {
-                m_musicTime = Mathf.Lerp(m_musicTime, m_rollbackTime, detaDelay * m_rollbackSpeed * 5f);
+                m_musicTime = Mathf.Lerp(m_musicTime, m_rollbackTime, deltaDelay * m_rollbackSpeed * 5f);
             }
             if(m_endDelay >= 1f)
             {
@@ -797,14 +797,14 @@ public class GameplayView : MonoBehaviour
         }
         else
         {
-            float detaTime = Time.deltaTime * pitch;
-            m_musicTime += detaTime;
+            float deltaTime = Time.deltaTime * pitch;
+            m_musicTime += deltaTime;
 
             // When the track is more than 0.1 s ahead, time catches up slowly so tiles do not
             // jump.
             if(m_musicTime + 0.1f < m_audioProcessor.audioSource.time)
             {
-                m_musicTime += Mathf.Min(0.1f, detaTime * 0.1f);
+                m_musicTime += Mathf.Min(0.1f, deltaTime * 0.1f);
             }
         }
 

@@ -182,11 +182,11 @@ public class ResultView : MonoBehaviour
 		m_FBLoggedIn.SetActive(true);
 
 		Text    nameText    = m_FBLoggedIn.GetComponentInChildren<Text>();
-		RawImage imageText  = m_FBLoggedIn.GetComponentInChildren<RawImage>();
+		RawImage profileImage = m_FBLoggedIn.GetComponentInChildren<RawImage>();
 
 		nameText.text = FBProfileData.Instance.Name;
-		imageText.enabled = true;
-		imageText.texture = FBProfileData.Instance.ProfileTexture;
+		profileImage.enabled = true;
+		profileImage.texture = FBProfileData.Instance.ProfileTexture;
 	}
 
 	public void OnLogginFB_Clicked()

@@ -55,8 +55,8 @@ public class TutorialPopup : MonoBehaviour
 		m_tapFillImage.enabled = false;
 		// The tile starts at 2 * 960 = 1920 and falls 960 units per second.
 		m_tileCountdown = 2.0f;
-		Vector2 positiion = new Vector2(m_tapImage.rectTransform.anchoredPosition.x, SCREEN_HEIGHT * m_tileCountdown);
-		m_tapImage.rectTransform.anchoredPosition = positiion;
+		Vector2 position = new Vector2(m_tapImage.rectTransform.anchoredPosition.x, SCREEN_HEIGHT * m_tileCountdown);
+		m_tapImage.rectTransform.anchoredPosition = position;
 		float dummyWidth = m_dummyImage.rectTransform.rect.width;
 		float tapHereWidth = m_tapHereImage.rectTransform.rect.width;
 		float moreScoreWidth = m_moreScoreImage.rectTransform.rect.width;
@@ -82,8 +82,8 @@ public class TutorialPopup : MonoBehaviour
 		if (m_tileCountdown > -0.5f)
 		{
 			m_tileCountdown -= Time.deltaTime;
-			Vector2 positiion = new Vector2(m_tapImage.rectTransform.anchoredPosition.x, SCREEN_HEIGHT * m_tileCountdown);
-			m_tapImage.rectTransform.anchoredPosition = positiion;
+			Vector2 position = new Vector2(m_tapImage.rectTransform.anchoredPosition.x, SCREEN_HEIGHT * m_tileCountdown);
+			m_tapImage.rectTransform.anchoredPosition = position;
 		}
         else
         {
