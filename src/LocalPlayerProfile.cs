@@ -103,7 +103,7 @@ public class LocalPlayerProfile : MonoBehaviour {
         m_adInterLastShow = long.Parse(PlayerPrefs.GetString(AD_INTER_LAST_SHOW, "0"));
         m_adInterInterval = PlayerPrefs.GetInt(AD_INTER_INTERVAL, AdsManager.AD_INTERSTITIAL_INTERVAL);
         m_adInterFree = PlayerPrefs.GetInt(AD_INTER_FREE, AdsManager.AD_INTERSTITIAL_FREE);
-        m_adPriority = PlayerPrefs.GetInt(AD_PRIORITY, 1);
+        m_adPriority = PlayerPrefs.GetInt(AD_PRIORITY, (int)AdsManager.AdsDisplayType.UNITY);
         m_adShowBanner = PlayerPrefs.GetInt(AD_SHOW_BANNER, AdsManager.AD_SHOW_BANNER ? 1 : 0);
         m_adTotalView = PlayerPrefs.GetInt(AD_TOTAL_VIEW, 0);
 
